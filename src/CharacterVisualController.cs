@@ -1,0 +1,82 @@
+using UnityEngine;
+
+public class CharacterVisualController : MonoBehaviour
+{
+    [Header("Color Tuning")]
+    public Color tintColor = new Color(1.04f, 1.02f, 0.98f, 1f);
+    [Range(0.4f, 1f)] public float saturationMul = 0.65f;
+    [Range(0.8f, 1.25f)] public float brightnessMul = 1.08f;
+
+    [Header("Shadow")]
+    public Transform shadow;
+    public float shadowMinScale = 0.85f;
+    public float shadowMaxScale = 1.15f;
+    public float shadowSmooth = 8f;
+
+    SpriteRenderer[] renderers;
+    Vector3 shadowBaseScale;
+
+    void Awake()
+    {
+        // Collected once, including inactive renderers. Renderers added later are not tinted.
+        renderers = GetComponentsInChildren<SpriteRenderer>(true);
+
+        if (shadow != null)
+        {
+            shadowBaseScale = shadow.localScale;
+        }
+
+        Debug.Log($"[Visual] renderers={(renderers != null ? renderers.Length : 0)} on {name}");
+        ApplyColor();
+    }
+
+    /// <summary>
+    /// 给 talk / pose 用的【统一配色入口】
+    /// </summary>
+    public void ApplyColor()
+    {
+        if (renderers == null) return;
+
+        foreach (var sr in renderers)
+        {
+            if (sr == null) continue;
+
+            Color c = sr.color; // 保留 alpha
+
+            // 色偏
+            c.r *= tintColor.r;
+            c.g *= tintColor.g;
+            c.b *= tintColor.b;
+
+            // 降饱和 + 提亮
+            float h, s, v;
+            Color.RGBToHSV(c, out h, out s, out v);
+            s = Mathf.Clamp01(s * saturationMul);
+            v = Mathf.Clamp01(v * brightnessMul);
+
+            Color out2 = Color.HSVToRGB(h, s, v);
+            // HSVToRGB returns alpha 1, so the earlier alpha is put back.
+            out2.a = c.a; // 再还原 alpha
+
+            sr.color = out2;
+        }
+    }
+
+    public void UpdateShadow(float pose)
+    {
+        if (shadow == null) return;
+
+        // pose is read on 0 to 2: 0 gives 0.85, 1 gives 1.0 and 2 gives 1.15. Lerp clamps values
+        // outside that range.
+        float k = Mathf.Lerp(shadowMinScale, shadowMaxScale, pose / 2f);
+        Vector3 target = shadowBaseScale * k;
+
+        // Moves only part of the way toward the target each call, so it has to be called every
+        // frame to settle.
+        shadow.localScale = Vector3.Lerp(
+            shadow.localScale,
+            target,
+            Time.deltaTime * shadowSmooth
+        );
+    }
+}
