@@ -1,5 +1,3 @@
-using Assets.Scripts.Game.ExploreScene;
-using Assets.Scripts.Game.BaseScene.main;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

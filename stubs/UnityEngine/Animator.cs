@@ -1,0 +1,160 @@
+// Stands in for Unity's Animator and animation assets (UnityEngine), for running the game's scripts without the engine.
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Text;
+
+namespace UnityEngine
+{
+    // Nothing is animated: the Animator remembers the state it was told to play and its bool parameters.
+    public class Animator : Behaviour
+    {
+        internal string currentState;
+        internal int currentLayer;
+        internal float normalizedTime;
+        private ImmutableDictionary<string, bool> bools = ImmutableDictionary<string, bool>.Empty;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public bool applyRootMotion { get; set; }
+
+        public float speed { get; set; } = 1f;
+
+        // The bools set so far, then those the controller declares.
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                List<string> names = new List<string>(bools.Keys);
+                names.Sort(StringComparer.Ordinal);
+                if (runtimeAnimatorController != null)
+                {
+                    foreach (string name in runtimeAnimatorController.parameterNames)
+                    {
+                        if (!names.Contains(name))
+                        {
+                            names.Add(name);
+                        }
+                    }
+                }
+                return names.ConvertAll(n => new AnimatorControllerParameter(n)).ToArray();
+            }
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo(currentState, normalizedTime);
+        }
+
+        public bool GetBool(string name)
+        {
+            return name != null && bools.TryGetValue(name, out bool value) && value;
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            if (name != null)
+            {
+                bools = bools.SetItem(name, value);
+            }
+        }
+
+        public void Play(string stateName)
+        {
+            Play(stateName, -1, 0f);
+        }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            currentState = stateName;
+            currentLayer = layer;
+            this.normalizedTime = float.IsInfinity(normalizedTime) ? 0f : normalizedTime;
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
+        {
+            Play(stateName, layer, 0f);
+        }
+
+        public void Update(float deltaTime)
+        {
+        }
+
+        // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+                }
+            }
+            return unchecked((int)~crc);
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        private readonly string state;
+        internal readonly float normalizedTimeInternal;
+
+        internal AnimatorStateInfo(string state, float normalizedTime)
+        {
+            this.state = state;
+            normalizedTimeInternal = normalizedTime;
+        }
+
+        public int shortNameHash
+        {
+            get { return state == null ? 0 : Animator.StringToHash(state); }
+        }
+
+        // True for the played state's name, alone or after its layer ("Base Layer.Idle").
+        public bool IsName(string name)
+        {
+            return state != null && (name == state || name == "Base Layer." + state);
+        }
+    }
+
+    public sealed class AnimatorControllerParameter
+    {
+        internal AnimatorControllerParameter(string name)
+        {
+            this.name = name;
+        }
+
+        public string name { get; internal set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        internal AnimationClip[] clips;
+        internal string[] parameterNames;
+
+        internal RuntimeAnimatorController(string name, string[] clipNames, string[] parameterNames = null)
+        {
+            this.name = name;
+            clips = Array.ConvertAll(clipNames ?? new string[0], n => new AnimationClip(n));
+            this.parameterNames = parameterNames ?? new string[0];
+        }
+
+        public AnimationClip[] animationClips
+        {
+            get { return (AnimationClip[])clips.Clone(); }
+        }
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        internal float length;
+
+        internal AnimationClip(string name, float length = 1f)
+        {
+            this.name = name;
+            this.length = length;
+        }
+    }
+}

@@ -1,0 +1,98 @@
+// Stands in for Unity's audio (UnityEngine and UnityEngine.Audio), for running the game's scripts without the engine.
+using System;
+using System.Collections.Immutable;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        internal float length;
+
+        internal AudioClip(string name, float length = 1f)
+        {
+            this.name = name;
+            this.length = length;
+        }
+    }
+
+    // Nothing is heard: the source remembers its clip, settings and whether it was told to play.
+    public sealed class AudioSource : Behaviour
+    {
+        private float volumeValue = 1f;
+        private bool playing;
+
+        // The clip last given to PlayOneShot, and how many one-shots were played.
+        internal AudioClip lastOneShot;
+        internal int oneShotCount;
+
+        public AudioClip clip { get; set; }
+
+        public float volume
+        {
+            get { return volumeValue; }
+            set { volumeValue = Math.Clamp(value, 0f, 1f); }
+        }
+
+        public bool loop { get; set; }
+
+        public bool playOnAwake { get; set; } = true;
+
+        public bool ignoreListenerPause { get; set; }
+
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        public bool isPlaying
+        {
+            get { return playing; }
+        }
+
+        public void Play()
+        {
+            playing = clip != null;
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+            lastOneShot = clip;
+            oneShotCount++;
+        }
+
+        public void Stop()
+        {
+            playing = false;
+        }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixer : Object
+    {
+        private ImmutableDictionary<string, float> values = ImmutableDictionary<string, float>.Empty;
+
+        internal AudioMixer(string name)
+        {
+            this.name = name;
+        }
+
+        public bool SetFloat(string name, float value)
+        {
+            values = values.SetItem(name, value);
+            return true;
+        }
+
+        internal bool GetFloatInternal(string name, out float value)
+        {
+            return values.TryGetValue(name, out value);
+        }
+    }
+
+    public class AudioMixerGroup : Object
+    {
+        internal AudioMixerGroup(string name)
+        {
+            this.name = name;
+        }
+    }
+}

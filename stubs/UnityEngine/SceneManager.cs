@@ -1,0 +1,71 @@
+// Stand-in for Unity's scene management: a load takes effect at the end of the frame.
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        private readonly string sceneName;
+        private readonly int index;
+
+        internal Scene(string name, int buildIndex)
+        {
+            sceneName = name;
+            index = buildIndex;
+        }
+
+        public string name => sceneName;
+
+        public int buildIndex => index;
+    }
+
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public static class SceneManager
+    {
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        public static Scene GetActiveScene()
+        {
+            return Engine.SceneFor(Engine.ActiveSceneName);
+        }
+
+        public static void LoadScene(string sceneName)
+        {
+            Debug.Log("[LoadScene] " + sceneName);
+            Engine.pendingScene = sceneName;
+        }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= Engine.sceneNames.Count)
+            {
+                Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded");
+                return;
+            }
+            LoadScene(Engine.sceneNames[sceneBuildIndex]);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            AsyncOperation op = new AsyncOperation();
+            Engine.pendingOperations.Add(op);
+            LoadScene(sceneName);
+            return op;
+        }
+
+        internal static void RaiseLoaded(Scene scene)
+        {
+            sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+        }
+
+        internal static void ResetState()
+        {
+            sceneLoaded = null;
+        }
+    }
+}
