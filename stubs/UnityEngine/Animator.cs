@@ -7,9 +7,13 @@ using System.Text;
 namespace UnityEngine
 {
     // Nothing is animated: the Animator remembers the state it was told to play and its bool parameters.
+    // As in Unity, a Play takes effect at the frame's animation step (after Update): until then
+    // GetCurrentAnimatorStateInfo still reports the state shown before.
     public class Animator : Behaviour
     {
         internal string currentState;
+        private string shownState;
+        private float shownTime;
         internal int currentLayer;
         internal float normalizedTime;
         private ImmutableDictionary<string, bool> bools = ImmutableDictionary<string, bool>.Empty;
@@ -43,7 +47,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(currentState, normalizedTime);
+            return new AnimatorStateInfo(shownState, shownTime);
         }
 
         public bool GetBool(string name)
@@ -78,6 +82,19 @@ namespace UnityEngine
 
         public void Update(float deltaTime)
         {
+        }
+
+        // The frame's animation step: enabled animators on active objects show what they were told to play.
+        internal static void StepInternal()
+        {
+            foreach (Animator animator in FindObjectsOfType<Animator>())
+            {
+                if (animator.enabled)
+                {
+                    animator.shownState = animator.currentState;
+                    animator.shownTime = animator.normalizedTime;
+                }
+            }
         }
 
         // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.

@@ -448,6 +448,7 @@ namespace UnityEngine
             Video.VideoPlayer.TickAll();
             RunCoroutines(false);
             RunInvokes();
+            Animator.StepInternal();
             Broadcast("LateUpdate");
             RunCoroutines(true);
             EndOfFrame();

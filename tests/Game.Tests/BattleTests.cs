@@ -1,0 +1,373 @@
+using System;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The battle scene as its scripts look it up: the fighter "muniCharacter" (battledect, its
+    /// HealthManager, body and weapon bone), BattleManager with its panels, the countdown, the
+    /// managers, the main camera, and enemies added per test. SettingsManager comes from an earlier
+    /// scene: its instance and the key bindings its first start saves.
+    /// </summary>
+    public abstract class BattleScene : TestBase
+    {
+        protected BattleManager manager;
+        protected battledect player;
+        protected HealthManager playerHealth;
+        protected Animator fighter;
+        protected Transform background, bone;
+        protected Button[] slots = new Button[5];
+        protected Image[] cooldowns = new Image[5];
+        protected Image qIcon, flash, aki, statusIcon;
+        protected CanvasGroup hud, itemSelection;
+        protected Button startButton, settingsButton;
+        protected GameObject settingsPanel, nextPanel, passwordPanel, itemPanel, bubble, ear, camera;
+        protected TextMeshProUGUI floorText, interaction, thought, itemName, itemDesc;
+        protected TMP_InputField password;
+        protected TMP_Text countdown;
+        protected LineRenderer playerLine, swordLine;
+        protected ColorGrading grading;
+        protected Sprite danger;
+
+        protected static T Ui<T>(string name) where T : Component => Add<T>(name, typeof(RectTransform));
+
+        protected static GameObject Panel(string name)
+        {
+            GameObject panel = new GameObject(name, typeof(RectTransform));
+            Ui<TextMeshProUGUI>(name + "Text").transform.SetParent(panel.transform);
+            return panel;
+        }
+
+        // Clip 0 idle, 2 and 14 actions, 5 hit, 7 lying, 21 down, 22 walk; the rest unnamed.
+        protected static readonly string[] Clips = Array.ConvertAll(new int[23], _ => "");
+        static BattleScene()
+        {
+            for (int i = 0; i < Clips.Length; i++) Clips[i] = "clip" + i;
+            Clips[0] = "Idle"; Clips[5] = "Hit"; Clips[7] = "LieDown"; Clips[21] = "Down"; Clips[22] = "Walk";
+        }
+
+        protected static Animator Body(string name, Transform parent)
+        {
+            Animator a = new GameObject(name).AddComponent<Animator>();
+            a.transform.SetParent(parent, false);
+            a.runtimeAnimatorController = new RuntimeAnimatorController(name, Clips, new[] { "dead" });
+            return a;
+        }
+
+        protected static BoxCollider2D Box(GameObject go, float size, bool trigger = true)
+        {
+            BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(size, size);
+            box.isTrigger = trigger;
+            return box;
+        }
+
+        protected static GameObject Thing(string name, string tag, Vector3 at, Transform parent = null)
+        {
+            GameObject go = new GameObject(name) { tag = tag };
+            go.transform.SetParent(parent);
+            go.transform.position = at;
+            return go;
+        }
+
+        protected static HealthManager Health(GameObject go, bool isPlayer, int max = 100)
+        {
+            HealthManager h = go.AddComponent<HealthManager>();
+            Host.Set(h, "isPlayer", isPlayer);
+            Host.Set(h, "maxHealth", max);
+            Host.Set(h, "healthBar", Ui<Slider>(go.name + "Bar"));
+            Host.Set(h, "healthText", Ui<TextMeshProUGUI>(go.name + "HP"));
+            Host.Set(h, "nextlevelPanel", Panel(go.name + "Popup"));
+            return h;
+        }
+
+        protected void Build()
+        {
+            PlayerPrefs.SetString("Attack_Key", "Mouse1");
+            PlayerPrefs.SetString("OpenDoor_Key", "F");
+            PlayerPrefs.SetString("PickUp_Key", "Mouse0");
+            GameObject settings = new GameObject("SettingsManager");
+            settings.SetActive(false);
+            SettingsManager.instance = settings.AddComponent<SettingsManager>();
+
+            camera = Thing("Main Camera", "MainCamera", new Vector3(0f, 0f, -10f));
+            camera.AddComponent<Camera>();
+            camera.AddComponent<CameraShake>();
+            PostProcessVolume volume = Add<PostProcessVolume>("Volume");
+            volume.profile.TryGetSettings(out grading);
+            Host.Set(Add<ScreenFlash>("ScreenFlash"), "volume", volume);
+            Add<WeaponDamageManager>("WeaponDamageManager");
+            Add<WeaponEffectManager>("WeaponEffectManager");
+            Host.Set(Add<UltimateFlashEffect>("UltimateFlash"), "flashImage", flash = Ui<Image>("Flash"));
+            flash.gameObject.SetActive(false);
+
+            GameObject muni = Thing("muniCharacter", "Player", Vector3.zero);
+            muni.AddComponent<Rigidbody2D>();
+            Box(muni, 1f, false);
+            bone = Thing("bone_15", "PlayerWeapon", new Vector3(0.5f, 0f, 0f), muni.transform).transform;
+            bone.gameObject.AddComponent<SpriteRenderer>();
+            playerHealth = Health(muni, true);
+            Host.Set(playerHealth, "defeatScene", "Defeat");
+            Host.Set(playerHealth, "hairEar", ear = new GameObject("Ear"));
+            Host.Set(playerHealth, "playerStatusIcon", statusIcon = Ui<Image>("StatusIcon"));
+            Host.Set(playerHealth, "dangerStatusIcon", danger = new Sprite("danger", new Texture2D(1, 1)));
+            playerLine = muni.AddComponent<LineRenderer>();
+
+            player = muni.AddComponent<battledect>();
+            Transform list = new GameObject("List").transform;
+            for (int i = 0; i < 5; i++)
+            {
+                slots[i] = Ui<Image>("Slot" + i).gameObject.AddComponent<Button>();
+                cooldowns[i] = Ui<Image>("Cooldown" + i);
+            }
+            Host.Set(player, "itemButtons", slots);
+            Host.Set(player, "cooldownImages", cooldowns);
+            Host.Set(player, "listTransform", list);
+            Host.Set(player, "bone15", bone);
+            Host.Set(player, "lineRenderer", playerLine);
+            Host.Set(player, "interactionText", interaction = Ui<TextMeshProUGUI>("Interaction"));
+            Host.Set(player, "passwordPanel", passwordPanel = new GameObject("PasswordPanel", typeof(RectTransform)));
+            Host.Set(player, "passwordInputField", password = Ui<TMP_InputField>("Password"));
+            Host.Set(player, "nextlevelPanel", nextPanel = Panel("NextLevel"));
+            Host.Set(player, "itemDetailsPanel", itemPanel = new GameObject("ItemDetails", typeof(RectTransform)));
+            Host.Set(player, "itemDetailsImage", Ui<Image>("ItemImage"));
+            Host.Set(player, "itemDetailsDescription", itemName = Ui<TextMeshProUGUI>("ItemName"));
+            Host.Set(player, "itemDetailsLongDescription", itemDesc = Ui<TextMeshProUGUI>("ItemDesc"));
+            Host.Set(player, "akiIcon", aki = Ui<Image>("AkiIcon"));
+            Host.Set(player, "defaultAkiSprite", new Sprite("aki", new Texture2D(1, 1)));
+            Host.Set(player, "thoughtBubble", bubble = new GameObject("Bubble", typeof(RectTransform)));
+            Host.Set(player, "thoughtText", thought = Ui<TextMeshProUGUI>("Thought"));
+
+            manager = Add<BattleManager>("BattleManager");
+            fighter = Body("Character1", null);
+            background = new GameObject("Background").transform;
+            GameObject settingPre = new GameObject("SettingPre");
+            settingsPanel = new GameObject("Panel", typeof(RectTransform));
+            settingsPanel.transform.SetParent(new GameObject("Canvas").transform);
+            settingsPanel.transform.parent.SetParent(settingPre.transform);
+            GameObject selection = new GameObject("ItemSelection", typeof(RectTransform));
+            GameObject sword = Host.RegisterPrefab(null, new GameObject("Sword"));
+            Host.Set(manager, "characters", new[] { fighter });
+            Host.Set(manager, "backgroundParent", background);
+            Host.Set(manager, "floorText", floorText = Ui<TextMeshProUGUI>("FloorText"));
+            Host.Set(manager, "background1name", "一楼");
+            Host.Set(manager, "background2name", "二楼");
+            hud = Ui<CanvasGroup>("Hud");
+            Host.Set(manager, "uiPanelsToDisable", new[] { hud });
+            Host.Set(manager, "itemSelectionPanel", itemSelection = selection.AddComponent<CanvasGroup>());
+            Host.Set(manager, "itemSelectionPanelObj", selection);
+            Host.Set(manager, "startBattleButton", startButton = Ui<Button>("StartBattle"));
+            Host.Set(manager, "settingsButton", settingsButton = Ui<Button>("SettingsButton"));
+            Host.Set(manager, "settingPre", settingPre);
+            Host.Set(manager, "qSkillIcon", qIcon = Ui<Image>("qicon"));
+            Host.Set(manager, "swordPrefab", sword);
+            Host.Set(manager, "lineRenderer", swordLine = new GameObject("SwordLine").AddComponent<LineRenderer>());
+            Host.Set(manager, "playerTransform", muni.transform);
+
+            CountdownTimer timer = Add<CountdownTimer>("Countdown");
+            Host.Set(timer, "countdownText", countdown = Ui<TextMeshProUGUI>("CountdownText"));
+            Host.Set(timer, "nextlevelPanel", Panel("TimeUp"));
+            Host.Set(timer, "nextSceneName", "TimeUp");
+        }
+
+        // An enemy as the battle holds one: tagged "enemy", a body, a trigger box, its health and
+        // the script T that moves its animated body toward the fighter.
+        protected T Enemy<T>(string name, float x, float size = 1f) where T : MonoBehaviour
+        {
+            GameObject go = Thing(name, "enemy", new Vector3(x, 0f, 0f));
+            go.AddComponent<Rigidbody2D>();
+            Box(go, size);
+            Health(go, false);
+            T script = go.AddComponent<T>();
+            Host.Set(script, "characters", new[] { Body(name + "Body", go.transform) });
+            Host.Set(script, "target", player.transform);
+            return script;
+        }
+
+        protected void Slot(int index, string item)
+        {
+            slots[index].GetComponent<Image>().sprite = Resources.Load<Sprite>(item);
+        }
+
+        protected static string State(Component c) => c.GetComponentInChildren<Animator>().currentState;
+    }
+
+    public class BattleTests : BattleScene
+    {
+        [Fact]
+        public void StartBattleLiftsTheItemGateAndSetsTheBattleGoing()
+        {
+            Build();
+            WolfManager wolf = Enemy<WolfManager>("Wolf", 6f);
+            Host.Frames(1);
+            Assert.True(itemSelection.interactable);
+            Assert.False(hud.interactable);
+            Assert.Equal("一楼", floorText.text);
+            Host.Press(KeyCode.D);
+            Host.Frames(30);
+            Assert.Equal(0f, background.position.x);
+            Assert.Null(State(wolf));
+
+            startButton.onClick.Invoke();
+            Host.Frames(90);
+
+            Assert.True(hud.interactable);
+            Assert.False(itemSelection.interactable);
+            Assert.False(GameObject.Find("ItemSelection"));
+            Assert.True(background.position.x < -3f);
+            Assert.NotNull(State(wolf));
+            Assert.Equal("29", countdown.text);
+            Assert.Empty(Host.Exceptions);
+        }
+    
+        [Fact]
+        public void ShiftAtAStairDoorAndTheOpenDoorKeyAtAnInsideDoorSwitchFloors()
+        {
+            Build();
+            // The stairs reach both floors.
+            Box(Thing("Stairs", "rightdoor", new Vector3(0f, 3.5f, 0f), background), 1f).size = new Vector2(1f, 9f);
+            Box(Thing("librarydoor", "insidedoor", new Vector3(0f, -7f, 0f), background), 1f);
+            Host.Frames(2);
+            Assert.Equal("按Shift切换", interaction.text);
+
+            Host.Click(KeyCode.LeftShift);
+            Host.Frames(2);
+            Assert.Equal(-7f, background.position.y);
+            Assert.Equal("二楼", floorText.text);
+            Host.Click(KeyCode.LeftShift);
+            Host.Frames(2);
+            Assert.Equal(0f, background.position.y);
+            Assert.Equal("一楼", floorText.text);
+
+            background.position = new Vector3(0f, 7f, 0f);
+            Host.Frames(2);
+            Assert.Equal("F - 进入图书馆", interaction.text);
+            Host.Click(KeyCode.F);
+            Assert.Equal(-7f, background.position.y);
+            Assert.Equal("二楼", floorText.text);
+            Host.Frames(300);
+            Assert.False(floorText.gameObject.activeSelf);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void EveryThirdAttackPlaysTheLightsabersComboWhoseSwordLinesHurtEnemies()
+        {
+            Build();
+            HealthManager wolf = Enemy<WolfManager>("Wolf", 2f, 40f).GetComponent<HealthManager>();
+            Slot(0, "量子光剑");
+            Host.Frames(1);
+            Host.Click(KeyCode.Alpha1);
+
+            for (int i = 0; i < 3; i++)
+            {
+                Host.Frames(20);
+                Host.Click(KeyCode.Mouse1);
+                Assert.Equal(i < 2 ? "basicAttack" : "QuantumCombo", fighter.currentState);
+            }
+            Assert.Equal(97, wolf.currentHealth);
+            Assert.Equal(new[] { Vector3.zero, new Vector3(2f, 0f, 0f) }, playerLine.positions);
+            Host.Frames(40);
+            Assert.True(swordLine.enabled);
+            Assert.Equal(4, swordLine.positionCount);
+            Host.Frames(40);
+
+            Assert.Equal(82, wolf.currentHealth);
+            Assert.False(swordLine.enabled);
+            Assert.False(GameObject.Find("Sword(Clone)"));
+            Assert.Empty(Host.Exceptions);
+        }
+
+        // A maid's weapon swings into the fighter and away again.
+        private void Swing(GameObject weapon)
+        {
+            weapon.SetActive(true);
+            Host.Frames(2);
+            weapon.SetActive(false);
+            Host.Frames(60);
+        }
+
+        [Fact]
+        public void TheUltimateFiresAtSixtyPercentWithFlashLockInvincibilityAndCooldown()
+        {
+            Build();
+            Host.Set(playerHealth, "damageAmount", 40);
+            GameObject weapon = Thing("Weapon", "weapon", Vector3.zero);
+            Box(weapon, 1f);
+            weapon.SetActive(false);
+            Host.Frames(1);
+            Host.Click(KeyCode.Q);
+            Assert.NotEqual("UltimateSlash", fighter.currentState);
+            Assert.False(qIcon.gameObject.activeSelf);
+
+            Swing(weapon);
+            Assert.Equal(60, playerHealth.currentHealth);
+            Assert.True(qIcon.gameObject.activeSelf);
+            Host.Click(KeyCode.Q);
+            Assert.Equal("UltimateSlash", fighter.currentState);
+            Assert.True(flash.gameObject.activeSelf);
+            Assert.False(qIcon.gameObject.activeSelf);
+            Host.Click(KeyCode.Mouse1);
+            Assert.Equal("UltimateSlash", fighter.currentState);
+            Swing(weapon);
+            Assert.Equal(60, playerHealth.currentHealth);
+
+            Host.Frames(300);
+            Assert.False(flash.gameObject.activeSelf);
+            Swing(weapon);
+            Assert.Equal(20, playerHealth.currentHealth);
+            Assert.False(qIcon.gameObject.activeSelf);
+            qIcon.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("hit light", fighter.currentState);
+            Host.Frames(1800);
+            Assert.True(qIcon.gameObject.activeSelf);
+            qIcon.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("UltimateSlash", fighter.currentState);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void AWeaponHitHurtsTheFighterAndPlaysTheHitReactionExceptInAJump()
+        {
+            Build();
+            Host.Set(playerHealth, "damageAmount", 10);
+            GameObject weapon = Thing("Weapon", "weapon", Vector3.zero);
+            Box(weapon, 1f);
+            weapon.SetActive(false);
+            Host.Frames(1);
+
+            weapon.SetActive(true);
+            Host.Frames(1);
+            Assert.Equal(90, playerHealth.currentHealth);
+            Assert.Equal("90/100", Get<TextMeshProUGUI>(playerHealth, "healthText").text);
+            Assert.Equal("hit light", fighter.currentState);
+            weapon.SetActive(false);
+            Host.Frames(60);
+            Host.Click(KeyCode.W);
+            Swing(weapon);
+            Assert.Equal(80, playerHealth.currentHealth);
+            Assert.Equal("HighJump", fighter.currentState);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void EscapeAndTheSettingsButtonToggleTheSettingsPanel()
+        {
+            Build();
+            Host.Frames(1);
+            Assert.False(settingsPanel.activeSelf);
+            Host.Click(KeyCode.Escape);
+            Assert.True(settingsPanel.activeSelf);
+            settingsButton.onClick.Invoke();
+            Assert.False(settingsPanel.activeSelf);
+            settingsButton.onClick.Invoke();
+            Host.Click(KeyCode.Escape);
+            Assert.False(settingsPanel.activeSelf);
+        }
+}
+}
