@@ -369,5 +369,156 @@ namespace Game.Tests
             Host.Click(KeyCode.Escape);
             Assert.False(settingsPanel.activeSelf);
         }
+
+        [Fact]
+        public void TheItemGridShowsSavedItemsAndPutsAPickedOneInTheNextBattleSlot()
+        {
+            PlayerPrefs.SetString("FItem_shovel", "{\"itemName\":\"shovel\",\"quantity\":1}");
+            PlayerPrefs.SetString("FItem_knife", "{\"itemName\":\"knife\",\"quantity\":2}");
+            Build();
+            ItemGridManager grid = Add<ItemGridManager>("ItemGrid");
+            Button template = Ui<Image>("ItemButton").gameObject.AddComponent<Button>();
+            Ui<TextMeshProUGUI>("Label").transform.SetParent(template.transform);
+            Transform gridParent = new GameObject("Grid", typeof(RectTransform)).transform;
+            TextMeshProUGUI description = Ui<TextMeshProUGUI>("Description");
+            Host.Set(grid, "itemButtonTemplate", template);
+            Host.Set(grid, "gridParent", gridParent);
+            Host.Set(grid, "descriptionText", description);
+            Host.Set(grid, "selectedItemButtons", slots);
+            Host.Frames(1);
+            Button Item(int i) => gridParent.children[i].GetComponent<Button>();
+
+            Assert.Equal(8, gridParent.children.Count);
+            Assert.Equal("小铲子", Item(1).GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.Equal(Color.white, Item(1).image.color);
+            Assert.True(Item(6).image.color.a < 1f && Item(6).image.color.r < 0.5f);
+
+            Item(3).onClick.Invoke();
+            Item(1).onClick.Invoke();
+            Assert.Equal("名称: 小铲子\n说明: 点击攻击造成5点伤害值", description.text);
+            Assert.Equal("水果刀", slots[0].image.sprite.name);
+            Assert.Equal("小铲子", slots[1].image.sprite.name);
+            Assert.Null(slots[2].image.sprite);
+            Item(6).onClick.Invoke();
+            Assert.Equal("名称: 迷魂药\n尚未获得", description.text);
+            Assert.Null(slots[2].image.sprite);
+
+            Host.Click(KeyCode.Alpha2);
+            Assert.Equal("小铲子", player.equippedWeaponName);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        // The fighter's weapon bone, with the weapon in slot 0 equipped.
+        private void Equip(string weapon)
+        {
+            Box(bone.gameObject, 1f);
+            Slot(0, weapon);
+            Host.Frames(1);
+            Host.Click(KeyCode.Alpha1);
+        }
+
+        [Fact]
+        public void AnEnemyTouchingTheWeaponLosesTheWeaponsDamageOnlyWhileAttacking()
+        {
+            Build();
+            HealthManager wolf = Enemy<WolfManager>("Wolf", 1f).GetComponent<HealthManager>();
+            Equip("小铲子");
+            Host.Frames(30);
+            Assert.Equal(100, wolf.currentHealth);
+
+            Host.Click(KeyCode.Mouse1);
+            Host.Frames(40);
+            Assert.Equal(95, wolf.currentHealth);
+            Assert.Equal("95/100", Get<TextMeshProUGUI>(wolf, "healthText").text);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void AtSixtyPercentTheScreenFlashesTheEarAndDangerIconShowAndWeaponsHitHarder()
+        {
+            Build();
+            Host.Set(playerHealth, "damageAmount", 30);
+            Box(Thing("Weapon", "weapon", Vector3.zero), 1f);
+            Host.Frames(2);
+            Assert.Equal(70, playerHealth.currentHealth);
+            Assert.False(ear.activeSelf);
+            Assert.Equal(Color.white, grading.colorFilter.value);
+
+            playerHealth.TakeDamage(10);
+            Host.Frames(1);
+            Assert.True(ear.activeSelf);
+            Assert.Same(danger, statusIcon.sprite);
+            Assert.NotEqual(Color.white, grading.colorFilter.value);
+            Assert.Equal(6, UnityEngine.Object.FindObjectOfType<WeaponDamageManager>().GetWeaponDamage("小铲子"));
+            Host.Frames(30);
+            Assert.Equal(Color.white, grading.colorFilter.value);
+        }
+
+        [Fact]
+        public void AtZeroTheFighterLosesAndTheDefeatSceneLoads()
+        {
+            Build();
+            Host.Set(playerHealth, "damageAmount", 100);
+            Box(Thing("Weapon", "weapon", Vector3.zero), 1f);
+            Host.Frames(2);
+            GameObject popup = Get<GameObject>(playerHealth, "nextlevelPanel");
+            Assert.True(popup.activeSelf);
+            Assert.Equal("战斗失败", popup.GetComponentInChildren<TextMeshProUGUI>().text);
+            Host.Frames(130);
+            Assert.Equal("Defeat", SceneManager.GetActiveScene().name);
+        }
+
+        [Theory]
+        [InlineData("Scene3-3", false, 10, 0)]
+        [InlineData("Scene3-3", true, 0, 0)]
+        [InlineData("Scene4-4", false, 0, 10)]
+        public void ABeatenEnemyLoadsItsVictorySceneWithItsAffectionOnce(string scene, bool given, int yuluo, int yeyi)
+        {
+            if (given) PlayerPrefs.SetInt("affectionAddedFor" + scene, 1);
+            Build();
+            fansManager fans = Enemy<fansManager>("Fans", 1f);
+            HealthManager health = fans.GetComponent<HealthManager>();
+            Host.Set(health, "maxHealth", 10);
+            Host.Set(health, "victoryScene", scene);
+            Equip("水果刀");
+            Host.Click(KeyCode.Mouse1);
+            Host.Frames(2);
+            GameObject popup = Get<GameObject>(health, "nextlevelPanel");
+            Assert.Equal("战斗胜利", popup.GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.Equal("LieDown", State(fans));
+
+            Host.Frames(130);
+            Assert.Equal(scene, SceneManager.GetActiveScene().name);
+            Assert.Equal(yuluo, PlayerPrefs.GetInt("yuluoAffection", 0));
+            Assert.Equal(yuluo, PlayerPrefs.GetInt("xingxiaAffection", 0));
+            Assert.Equal(yeyi, PlayerPrefs.GetInt("yeyiAffection", 0));
+            Assert.Equal(1, PlayerPrefs.GetInt("affectionAddedFor" + scene, 0));
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void TheSharedEnemyBarShowsTheNearestEnemyInRange()
+        {
+            Build();
+            HealthManager near = Enemy<maidManager>("Maid1", 3f).GetComponent<HealthManager>();
+            HealthManager far = Enemy<maidManager>("Maid2", 6f).GetComponent<HealthManager>();
+            Slider bar = Get<Slider>(near, "healthBar");
+            TextMeshProUGUI text = Get<TextMeshProUGUI>(near, "healthText");
+            Host.Set(near, "enemyIcon", Ui<Image>("EnemyIcon"));
+            Host.Set(near, "mutienemy", true);
+            Host.Frames(1);
+            near.TakeDamage(30);
+            Host.Frames(15);
+            Assert.Equal("70/100", text.text);
+            Assert.Equal(70f, bar.value);
+
+            near.transform.position = new Vector3(20f, 0f, 0f);
+            Host.Frames(15);
+            Assert.Equal("100/100", text.text);
+            far.transform.position = new Vector3(-20f, 0f, 0f);
+            Host.Frames(15);
+            Assert.False(bar.gameObject.activeSelf);
+            Assert.False(text.gameObject.activeSelf);
+        }
 }
 }
