@@ -34,6 +34,9 @@ namespace Game.Tests
         protected ColorGrading grading;
         protected Sprite danger;
 
+        // What the scripts threw inside messages and coroutines fails the test.
+        public override void Dispose() => Assert.Empty(Host.Exceptions);
+
         protected static T Ui<T>(string name) where T : Component => Add<T>(name, typeof(RectTransform));
 
         protected static GameObject Panel(string name)
@@ -222,7 +225,6 @@ namespace Game.Tests
             Assert.True(background.position.x < -3f);
             Assert.NotNull(State(wolf));
             Assert.Equal("29", countdown.text);
-            Assert.Empty(Host.Exceptions);
         }
     
         [Fact]
@@ -252,7 +254,6 @@ namespace Game.Tests
             Assert.Equal("二楼", floorText.text);
             Host.Frames(300);
             Assert.False(floorText.gameObject.activeSelf);
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -280,7 +281,6 @@ namespace Game.Tests
             Assert.Equal(82, wolf.currentHealth);
             Assert.False(swordLine.enabled);
             Assert.False(GameObject.Find("Sword(Clone)"));
-            Assert.Empty(Host.Exceptions);
         }
 
         // A maid's weapon swings into the fighter and away again.
@@ -328,7 +328,6 @@ namespace Game.Tests
             Assert.True(qIcon.gameObject.activeSelf);
             qIcon.GetComponent<Button>().onClick.Invoke();
             Assert.Equal("UltimateSlash", fighter.currentState);
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -352,7 +351,6 @@ namespace Game.Tests
             Swing(weapon);
             Assert.Equal(80, playerHealth.currentHealth);
             Assert.Equal("HighJump", fighter.currentState);
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -405,7 +403,6 @@ namespace Game.Tests
 
             Host.Click(KeyCode.Alpha2);
             Assert.Equal("小铲子", player.equippedWeaponName);
-            Assert.Empty(Host.Exceptions);
         }
 
         // The fighter's weapon bone, with the weapon in slot 0 equipped.
@@ -430,7 +427,6 @@ namespace Game.Tests
             Host.Frames(40);
             Assert.Equal(95, wolf.currentHealth);
             Assert.Equal("95/100", Get<TextMeshProUGUI>(wolf, "healthText").text);
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -493,7 +489,6 @@ namespace Game.Tests
             Assert.Equal(yuluo, PlayerPrefs.GetInt("xingxiaAffection", 0));
             Assert.Equal(yeyi, PlayerPrefs.GetInt("yeyiAffection", 0));
             Assert.Equal(1, PlayerPrefs.GetInt("affectionAddedFor" + scene, 0));
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
