@@ -7,61 +7,46 @@ namespace UnityEngine
     {
         internal Transform parentInternal;
         internal List<Transform> children = new List<Transform>();
-        private Vector3 localPositionValue;
-        private Quaternion localRotationValue = Quaternion.identity;
-        private Vector3 localScaleValue = Vector3.one;
 
         public Transform parent => parentInternal;
 
-        public Vector3 localPosition
-        {
-            get { return localPositionValue; }
-            set { localPositionValue = value; }
-        }
+        public Vector3 localPosition { get; set; }
 
-        public Quaternion localRotation
-        {
-            get { return localRotationValue; }
-            set { localRotationValue = value; }
-        }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Vector3 localScale
-        {
-            get { return localScaleValue; }
-            set { localScaleValue = value; }
-        }
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         internal Vector3 lossyScaleInternal
         {
             get
             {
-                if (parentInternal == null) return localScaleValue;
+                if (parentInternal == null) return localScale;
                 Vector3 p = parentInternal.lossyScaleInternal;
-                return new Vector3(p.x * localScaleValue.x, p.y * localScaleValue.y, p.z * localScaleValue.z);
+                return new Vector3(p.x * localScale.x, p.y * localScale.y, p.z * localScale.z);
             }
         }
 
         public Quaternion rotation
         {
-            get { return parentInternal == null ? localRotationValue : Quaternion.MultiplyInternal(parentInternal.rotation, localRotationValue); }
-            set { localRotationValue = parentInternal == null ? value : Quaternion.MultiplyInternal(Quaternion.InverseInternal(parentInternal.rotation), value); }
+            get { return parentInternal == null ? localRotation : Quaternion.MultiplyInternal(parentInternal.rotation, localRotation); }
+            set { localRotation = parentInternal == null ? value : Quaternion.MultiplyInternal(Quaternion.InverseInternal(parentInternal.rotation), value); }
         }
 
         public Vector3 position
         {
             get
             {
-                if (parentInternal == null) return localPositionValue;
+                if (parentInternal == null) return localPosition;
                 Vector3 s = parentInternal.lossyScaleInternal;
-                Vector3 scaled = new Vector3(s.x * localPositionValue.x, s.y * localPositionValue.y, s.z * localPositionValue.z);
+                Vector3 scaled = new Vector3(s.x * localPosition.x, s.y * localPosition.y, s.z * localPosition.z);
                 return parentInternal.position + parentInternal.rotation * scaled;
             }
             set
             {
-                if (parentInternal == null) { localPositionValue = value; return; }
+                if (parentInternal == null) { localPosition = value; return; }
                 Vector3 local = Quaternion.InverseInternal(parentInternal.rotation) * (value - parentInternal.position);
                 Vector3 s = parentInternal.lossyScaleInternal;
-                localPositionValue = new Vector3(Divide(local.x, s.x), Divide(local.y, s.y), Divide(local.z, s.z));
+                localPosition = new Vector3(Divide(local.x, s.x), Divide(local.y, s.y), Divide(local.z, s.z));
             }
         }
 
@@ -107,7 +92,7 @@ namespace UnityEngine
                 position = worldPos;
                 rotation = worldRot;
                 Vector3 ps = parent == null ? Vector3.one : parent.lossyScaleInternal;
-                localScaleValue = new Vector3(Divide(worldScale.x, ps.x), Divide(worldScale.y, ps.y), Divide(worldScale.z, ps.z));
+                localScale = new Vector3(Divide(worldScale.x, ps.x), Divide(worldScale.y, ps.y), Divide(worldScale.z, ps.z));
             }
             Engine.ActiveChanged(go, was);
         }
@@ -144,14 +129,14 @@ namespace UnityEngine
 
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
-            localRotationValue = Quaternion.MultiplyInternal(localRotationValue, Quaternion.Euler(xAngle, yAngle, zAngle));
+            localRotation = Quaternion.MultiplyInternal(localRotation, Quaternion.Euler(xAngle, yAngle, zAngle));
         }
 
         internal void CopyPlacementTo(Transform other)
         {
-            other.localPositionValue = localPositionValue;
-            other.localRotationValue = localRotationValue;
-            other.localScaleValue = localScaleValue;
+            other.localPosition = localPosition;
+            other.localRotation = localRotation;
+            other.localScale = localScale;
         }
     }
 
@@ -171,24 +156,20 @@ namespace UnityEngine
         // Offsets set the size and centre relative to the anchors, as Unity's do.
         public Vector2 offsetMin
         {
-            set
-            {
-                Vector2 max = offsetMaxValue;
-                offsetMinValue = value;
-                sizeDelta = max - value;
-                anchoredPosition = new Vector2((value.x + max.x) * 0.5f, (value.y + max.y) * 0.5f);
-            }
+            set { SetOffsets(value, offsetMaxValue); }
         }
 
         public Vector2 offsetMax
         {
-            set
-            {
-                Vector2 min = offsetMinValue;
-                offsetMaxValue = value;
-                sizeDelta = value - min;
-                anchoredPosition = new Vector2((value.x + min.x) * 0.5f, (value.y + min.y) * 0.5f);
-            }
+            set { SetOffsets(offsetMinValue, value); }
+        }
+
+        private void SetOffsets(Vector2 min, Vector2 max)
+        {
+            offsetMinValue = min;
+            offsetMaxValue = max;
+            sizeDelta = max - min;
+            anchoredPosition = new Vector2((min.x + max.x) * 0.5f, (min.y + max.y) * 0.5f);
         }
 
         private Vector2 offsetMinValue, offsetMaxValue;
