@@ -100,7 +100,7 @@ namespace UnityEngine
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
-            if (value is Events.UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+            if (value is Events.UnityEventBase evt) return evt.CloneInternal();
             if (value is Array array)
             {
                 Array copy = (Array)array.Clone();
