@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
@@ -386,12 +387,20 @@ namespace UnityEngine
 
         // ---- the frame ----
 
+        private static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+
         private static int Order(Behaviour b)
         {
-            DefaultExecutionOrder attr = b.GetType().GetCustomAttribute<DefaultExecutionOrder>(true);
-            return attr == null ? 0 : attr.order;
+            Type type = b.GetType();
+            if (!orders.TryGetValue(type, out int order))
+            {
+                DefaultExecutionOrder attr = type.GetCustomAttribute<DefaultExecutionOrder>(true);
+                orders[type] = order = attr == null ? 0 : attr.order;
+            }
+            return order;
         }
 
+        // The live scripts in creation order, stably sorted by DefaultExecutionOrder.
         private static List<Behaviour> LiveBehaviours()
         {
             List<Behaviour> list = new List<Behaviour>();
@@ -403,10 +412,7 @@ namespace UnityEngine
                     if (c is MonoBehaviour b && b.live) list.Add(b);
                 }
             }
-            // A stable sort by DefaultExecutionOrder.
-            List<Behaviour> sorted = new List<Behaviour>(list);
-            sorted.Sort((a, b) => Order(a) != Order(b) ? Order(a).CompareTo(Order(b)) : list.IndexOf(a).CompareTo(list.IndexOf(b)));
-            return sorted;
+            return list.OrderBy(Order).ToList();
         }
 
         private static void RunStarts()
