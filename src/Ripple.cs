@@ -25,12 +25,15 @@ public class Ripple : MonoBehaviour
     {
         if (pool.Count == 0)
         {
-            for (int i = 0; i < prewarm; i++)
+            int count = prewarm;
+            prewarm = 0; // the clones copy 0, so their own Awake does not prewarm again
+            for (int i = 0; i < count; i++)
             {
                 var r = Instantiate(this, transform.parent);
                 r.gameObject.SetActive(false);
                 pool.Enqueue(r);
             }
+            prewarm = count;
         }
     }
 

@@ -70,6 +70,9 @@ namespace TMPro
         // The label showing the chosen option, if the host wires one.
         internal TMP_Text m_CaptionText;
 
+        // Shown while nothing is chosen; with one, the value may be -1 (no selection).
+        internal Graphic m_Placeholder;
+
         public List<OptionData> options
         {
             get { return m_Options; }
@@ -120,7 +123,8 @@ namespace TMPro
             {
                 return;
             }
-            int newValue = input < 0 ? 0 : (input > m_Options.Count - 1 ? m_Options.Count - 1 : input);
+            int lowest = m_Placeholder != null ? -1 : 0;
+            int newValue = input < lowest ? lowest : (input > m_Options.Count - 1 ? m_Options.Count - 1 : input);
             if (newValue == m_Value)
             {
                 return;
