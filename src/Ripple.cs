@@ -33,7 +33,6 @@ public class Ripple : MonoBehaviour
                 r.gameObject.SetActive(false);
                 pool.Enqueue(r);
             }
-            prewarm = count;
         }
     }
 
