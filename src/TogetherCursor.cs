@@ -137,7 +137,7 @@ public class TogetherCursor : MonoBehaviour
 
         cursorImage = imageObj.GetComponent<RawImage>();
         cursorImage.texture = togetherCursor;
-        cursorImage.color = Color.clear;
+        cursorImage.color = Color.white;
         cursorImage.raycastTarget = false;
 
         RectTransform rt = cursorImage.rectTransform;

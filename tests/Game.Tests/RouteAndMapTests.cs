@@ -316,5 +316,69 @@ namespace Game.Tests
             Assert.Equal(2f, button.transform.localScale.x, 2);
             Assert.Empty(Host.Exceptions);
         }
+
+        // ---- reasoning panel ----
+
+        // The options panel holding ReasoningPanel, its three answer buttons, their wrong marks
+        // and the success mark; the fields are set before it wakes, as the scene does.
+        private ReasoningPanel BuildReasoning(string gotoScene)
+        {
+            GameObject panel = new GameObject("OptionsPanel");
+            panel.SetActive(false);
+            ReasoningPanel reasoning = panel.AddComponent<ReasoningPanel>();
+            for (int i = 0; i < 3; i++)
+            {
+                reasoning.answerButtons[i] = Add<Button>("Answer" + i);
+                reasoning.answerButtons[i].transform.SetParent(panel.transform);
+                reasoning.wrongMarks[i] = new GameObject("Wrong" + i);
+            }
+            reasoning.successMark = new GameObject("Success");
+            Host.Set(reasoning, "optionsPanel", panel);
+            Host.Set(reasoning, "correctIndex", 1);
+            Host.Set(reasoning, "gotoScene", gotoScene);
+            panel.SetActive(true);
+            Host.Frames(1);
+            return reasoning;
+        }
+
+        [Fact]
+        public void AWrongAnswerIsMarkedAndTheRightOneBlinksThenLoadsItsScene()
+        {
+            ReasoningPanel reasoning = BuildReasoning(" scene4-1 ");
+            Assert.False(reasoning.wrongMarks[0].activeSelf);
+            Assert.False(reasoning.successMark.activeSelf);
+
+            reasoning.answerButtons[2].onClick.Invoke();
+            Assert.True(reasoning.wrongMarks[2].activeSelf);
+            Assert.False(reasoning.wrongMarks[0].activeSelf);
+            Assert.False(reasoning.answerButtons[2].interactable);
+            Assert.True(reasoning.answerButtons[1].interactable);
+
+            reasoning.answerButtons[1].onClick.Invoke();
+            Assert.True(reasoning.successMark.activeSelf);
+            Assert.False(reasoning.answerButtons[0].interactable);
+            Host.Frames(15); // 0.25 s
+            Assert.False(reasoning.successMark.activeSelf);
+            Host.Frames(10);
+            Assert.True(reasoning.successMark.activeSelf);
+            Assert.Equal("TestScene", SceneManager.GetActiveScene().name);
+            Host.Frames(95);
+            Assert.Equal("scene4-1", SceneManager.GetActiveScene().name);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void WithoutASceneTheRightAnswerHidesTheOptions()
+        {
+            ReasoningPanel reasoning = BuildReasoning("");
+            reasoning.answerButtons[1].onClick.Invoke();
+            Host.Frames(120);
+            Assert.False(reasoning.optionsPanel.activeSelf);
+            Assert.Equal("TestScene", SceneManager.GetActiveScene().name);
+
+            reasoning.optionsPanel.SetActive(true);
+            Assert.False(reasoning.successMark.activeSelf);
+            Assert.True(reasoning.answerButtons[1].interactable);
+        }
     }
 }
