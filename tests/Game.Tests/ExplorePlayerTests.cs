@@ -126,6 +126,48 @@ namespace Game.Tests
             Host.Frames(50);
         }
 
+        protected exploreManager manager;
+        protected Transform background;
+        protected TextMeshProUGUI floorText;
+        protected Button settingsButton, hintButton;
+        protected GameObject settingPanel, helpPanel;
+
+        // The explore manager walking the player's animator over the background; clips 0, 13, 16 and 22 are
+        // idle, down, up and walk.
+        protected void BuildManager()
+        {
+            string[] clips = new string[23];
+            for (int i = 0; i < clips.Length; i++) clips[i] = "clip" + i;
+            clips[0] = "Idle";
+            clips[13] = "down";
+            clips[16] = "up";
+            clips[22] = "walk";
+            body.runtimeAnimatorController = new RuntimeAnimatorController("player", clips);
+            background = (GameObject.Find("background") ?? new GameObject("background")).transform;
+            Canvas canvas = Ui<Canvas>("SettingCanvas");
+            settingPanel = Ui<Image>("Panel", Ui<Canvas>("Canvas", canvas)).gameObject;
+            manager = new GameObject("exploreManager").AddComponent<exploreManager>();
+            Wire(manager, "characters", new[] { body }, "backgroundParent", background, "settingPre", canvas.gameObject,
+                "settingsButton", settingsButton = Ui<Button>("settings"), "hintButton", hintButton = Ui<Button>("hint"),
+                "helpPanel", helpPanel = Ui<Image>("help").gameObject, "floorText", floorText = Ui<TextMeshProUGUI>("floor"));
+        }
+
+        // The 4x4 puzzle with its tile prefab; its tiles come from manual_positions_38 and the "puzzle" sheet.
+        protected static PuzzleManager BuildPuzzle()
+        {
+            GameObject tile = new GameObject("tile", typeof(SpriteRenderer));
+            tile.AddComponent<PuzzleTile>();
+            Host.RegisterPrefab(null, tile);
+            PuzzleManager puzzle = new GameObject("Puzzle").AddComponent<PuzzleManager>();
+            Host.Set(puzzle, "tilePrefab", tile);
+            return puzzle;
+        }
+
+        protected static string TileSprite(PuzzleManager puzzle, int x, int y)
+        {
+            return puzzle.transform.Find("Tile_" + x + "_" + y).GetComponent<SpriteRenderer>().sprite.name;
+        }
+
         protected Sprite Slot(int i)
         {
             return slots[i].transform.Find("icon").GetComponent<Image>().sprite;
@@ -249,6 +291,317 @@ namespace Game.Tests
             Use(0);
             Assert.Equal(Localization.T("ui.cannot_use_in_air"), full.text);
             Assert.Null(GameObject.Find("小板凳(Clone)"));
+        }
+    
+        [Fact]
+        public void WalkingScrollsTheBackgroundAndPlaysTheMoveAnimations()
+        {
+            BuildPlayer();
+            BuildManager();
+            Host.Frames(1);
+            Assert.Equal("Idle", body.currentState);
+            Host.Press(KeyCode.D);
+            Host.Frames(30);
+            Assert.Equal("walk", body.currentState);
+            Assert.Equal(-1.25f, background.position.x, 2);
+            Host.Release(KeyCode.D);
+            Host.Press(KeyCode.A);
+            Host.Frames(30);
+            Assert.Equal(0f, background.position.x, 2);
+            Assert.True(body.transform.localScale.x < 0f);
+            Host.Release(KeyCode.A);
+            Host.Press(KeyCode.W);
+            Host.Frames(1);
+            Assert.Equal("up", body.currentState);
+            Host.Release(KeyCode.W);
+            Host.Press(KeyCode.S);
+            Host.Frames(1);
+            Assert.Equal("down", body.currentState);
+            Host.Release(KeyCode.S);
+            Host.Frames(1);
+            Assert.Equal("Idle", body.currentState);
+        }
+
+        [Theory]
+        [InlineData("rightwall", KeyCode.D)]
+        [InlineData("leftwall", KeyCode.A)]
+        [InlineData("leftdoor", KeyCode.A)]
+        [InlineData("exitdoor", KeyCode.D)]
+        public void WallsAndDoorsStopTheWalkOnTheirSide(string tag, KeyCode key)
+        {
+            BuildPlayer();
+            BuildManager();
+            GameObject wall = Place("wall", tag);
+            Host.Frames(1);
+            Host.Press(key);
+            Host.Frames(30);
+            Assert.Equal(0f, background.position.x);
+            Walk(wall, 5f);
+            Host.Frames(10);
+            Assert.NotEqual(0f, background.position.x);
+        }
+
+        [Fact]
+        public void ShiftAtASideDoorSwitchesFloorsAndShowsTheFloorTitle()
+        {
+            BuildPlayer();
+            BuildManager();
+            Host.Frames(1);
+            Assert.Equal(manager.background1name, floorText.text);
+            Place("door", "rightdoor");
+            Host.Frames(1);
+            Assert.Equal(Localization.T("ui.press_to_switch"), interaction.text);
+            Host.Click(KeyCode.LeftShift);
+            Assert.Equal(-7f, background.position.y);
+            Assert.Equal(manager.background2name, floorText.text);
+            Host.Frames(150);
+            Assert.False(floorText.gameObject.activeSelf);
+            Host.Click(KeyCode.LeftShift);
+            Assert.Equal(0f, background.position.y);
+            Assert.Equal(manager.background1name, floorText.text);
+        }
+
+        [Theory]
+        [InlineData("librarydoor", "ui.enter.library", true)]
+        [InlineData("labdoor", "ui.enter.lab", true)]
+        [InlineData("backdoor", "ui.exit", false)]
+        public void InsideDoorsPromptByNameAndTheDoorKeyGoesThrough(string door, string prompt, bool canWalkOn)
+        {
+            BuildPlayer();
+            BuildManager();
+            Host.Frames(1);
+            Place(door, "insidedoor");
+            Host.Frames(1);
+            Assert.Equal(Hint("OpenDoor", prompt), interaction.text);
+            Assert.Equal(canWalkOn, player.canMoveRight);
+            Host.Click(KeyCode.F);
+            Assert.Equal(-14f, background.position.y);
+            Assert.True(player.inside);
+        }
+
+        [Fact]
+        public void TheEventDoorOpensOnlyWithEveryListedItemAndAddsTheAffection()
+        {
+            PlayerPrefs.SetInt("yuluoAffection", 40);
+            BuildPlayer();
+            Wire(player, "itemsToCollect", new System.Collections.Generic.List<string> { "基地钥匙" }, "HasEventDoor", true,
+                "eventsceneName", "Scene2-9-1");
+            Host.Frames(1);
+            Place("gate", "eventdoor", 5f);
+            Walk(player.gameObject, 5f);
+            Assert.Equal(Localization.T("ui.lack_item"), interaction.text);
+            Assert.Equal(Localization.T("thought.lack_item"), thought.text);
+            Host.Click(KeyCode.F);
+            Assert.False(nextPanel.activeSelf);
+
+            Take("基地钥匙");
+            Assert.Equal(Hint("OpenDoor", "ui.enter_gate"), interaction.text);
+            Host.Click(KeyCode.F);
+            Assert.True(nextPanel.activeSelf);
+            Host.Frames(125);
+            Assert.Equal("Scene2-9-1", SceneManager.GetActiveScene().name);
+            Assert.Equal(60, PlayerPrefs.GetInt("yuluoAffection"));
+            Assert.Equal(1, PlayerPrefs.GetInt("affectionAddedForScene2-9-1"));
+        }
+
+        [Fact]
+        public void CollectingTheLevelsItemsShowsThePopupAndLoadsTheNextScene()
+        {
+            BuildPlayer();
+            Wire(player, "itemsToCollect", new System.Collections.Generic.List<string> { "员工证", "值班表" });
+            Host.Frames(1);
+            Take("员工证");
+            Assert.False(nextPanel.activeSelf);
+            Take("值班表");
+            Assert.True(nextPanel.activeSelf);
+            Host.Frames(125);
+            Assert.Equal("nextScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void APasswordDoorOpensTheKeypadAndTheRightCodeOpensTheDoor()
+        {
+            BuildPlayer();
+            Host.Frames(1);
+            Place("door", "psdoor");
+            Host.Frames(1);
+            Assert.Equal(Hint("OpenDoor", "ui.enter_password"), interaction.text);
+            Host.Click(KeyCode.F);
+            Assert.True(codePanel.activeSelf);
+            Assert.Equal("----", code.text);
+            player.OnNumberButtonClicked("8");
+            player.OnNumberButtonClicked("5");
+            Assert.Equal("--85", code.text);
+            foreach (string digit in new[] { "1", "8", "9" }) player.OnNumberButtonClicked(digit);
+            Assert.Equal("8518", code.text);
+            player.OnEnterButtonClicked();
+            Assert.False(codePanel.activeSelf);
+            Assert.True(nextPanel.activeSelf);
+            Host.Frames(125);
+            Assert.Equal("nextScene", SceneManager.GetActiveScene().name);
+        }
+
+        [Theory]
+        [InlineData("door", "psdoor", "1234", 100, false)]
+        [InlineData("door", "Fakepsdoor", "8518", 90, false)]
+        [InlineData("storagedoor", "insidedoor", "1234", 70, false)]
+        [InlineData("storagedoor", "insidedoor", "8518", 100, true)]
+        public void WrongCodesAndFakeDoorsHurtAndTheStorageOpensInPlace(string name, string tag, string digits, int hp, bool storageOpen)
+        {
+            BuildPlayer();
+            Host.Frames(1);
+            Place(name, tag);
+            Host.Frames(1);
+            Host.Click(KeyCode.F);
+            foreach (char digit in digits) player.OnNumberButtonClicked(digit.ToString());
+            player.OnEnterButtonClicked();
+            Host.Frames(1);
+            Assert.Equal(hp, health.currentHealth);
+            Assert.Equal(storageOpen, player.caninside);
+            if (storageOpen) Assert.Equal(Hint("OpenDoor", "ui.enter.storage"), interaction.text);
+            else Assert.Equal(Localization.T("ui.seems_wrong"), full.text);
+            Assert.False(nextPanel.activeSelf);
+        }
+
+        [Fact]
+        public void AHurtPlaysTheHitAnimationAndHoldsTheWalk()
+        {
+            BuildPlayer();
+            BuildManager();
+            Host.Frames(1);
+            Place("door", "Fakepsdoor");
+            Host.Frames(1);
+            Host.Click(KeyCode.F);
+            player.OnEnterButtonClicked();
+            Assert.Equal("hit light", body.currentState);
+            Host.Press(KeyCode.D);
+            Host.Frames(20);
+            Assert.Equal(0f, background.position.x);
+            Host.Frames(15);
+            Assert.Equal("walk", body.currentState);
+            Assert.True(background.position.x < 0f);
+        }
+
+        [Fact]
+        public void TouchingInOrderMovesThePuzzleAndShowsTheHiddenItem()
+        {
+            BuildPlayer();
+            PuzzleManager puzzle = BuildPuzzle();
+            GameObject hidden = Place("hiddenKey", "FItem", 20f);
+            Place("rabbitLeft", "TouchItem", 3f);
+            Place("rabbitDown", "TouchItem", 6f);
+            Wire(player, "touchOrder", new System.Collections.Generic.List<string> { "rabbitLeft", "rabbitDown" }, "HiddleFitem", "hiddenKey");
+            Host.Frames(1);
+            Assert.False(hidden.activeSelf);
+            Walk(player.gameObject, 3f);
+            Assert.Equal(Hint("Touch", "ui.touch_item"), interaction.text);
+            Host.Click(KeyCode.C);
+            Assert.Equal("puzzle_1", TileSprite(puzzle, 0, 0));
+            Walk(player.gameObject, 4.5f);
+            Walk(player.gameObject, 6f);
+            Host.Click(KeyCode.C);
+            Assert.True(hidden.activeSelf);
+            Assert.Equal(Localization.T("ui.task.touch_success"), tPanelText.text);
+            Assert.Equal(Localization.T("thought.touch_success"), thought.text);
+            Assert.Equal(100, health.currentHealth);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void AWrongTouchHurtsAndTheThoughtIconFollowsHealth()
+        {
+            BuildPlayer();
+            Place("rabbitDown", "TouchItem");
+            Place("伤药", "Item", 5f);
+            Wire(player, "touchOrder", new System.Collections.Generic.List<string> { "rabbitLeft", "rabbitDown" });
+            Host.Frames(1);
+            Host.Click(KeyCode.C);
+            Assert.Equal(70, health.currentHealth);
+            Assert.Equal(Localization.T("thought.wrong_order"), thought.text);
+            Walk(player.gameObject, 5f);
+            Assert.Equal("这是伤药。", thought.text);
+            Assert.Equal("秋木匿icon", aki.sprite.name);
+            Walk(player.gameObject, 0f);
+            Assert.False(bubble.activeSelf);
+            Host.Click(KeyCode.C);
+            Assert.Equal(40, health.currentHealth);
+            Walk(player.gameObject, 5f);
+            Assert.Equal("danger", aki.sprite.name);
+        }
+
+        [Fact]
+        public void TheBadgeTurnsPasswordDoorsIntoInsideDoorsUntilItIsDeleted()
+        {
+            BuildPlayer();
+            Host.Frames(1);
+            GameObject door = Place("labdoor", "psdoor", 5f);
+            GameObject fake = Place("fake", "Fakepsdoor", 10f);
+            Take("badge");
+            Assert.Equal("insidedoor", door.tag);
+            Assert.Equal("insidedoor", fake.tag);
+            Walk(player.gameObject, 5f);
+            Assert.Equal(Hint("OpenDoor", "ui.enter.lab"), interaction.text);
+            Assert.True(player.caninside);
+            Host.Click(KeyCode.Alpha1);
+            delete.onClick.Invoke();
+            Assert.Equal("psdoor", door.tag);
+            Assert.Equal("Fakepsdoor", fake.tag);
+        }
+
+        [Fact]
+        public void TheSettingsAndHintButtonsOpenTheirPanelsAndEscClosesThem()
+        {
+            BuildPlayer();
+            BuildManager();
+            Host.Frames(1);
+            Assert.False(settingPanel.activeSelf);
+            settingsButton.onClick.Invoke();
+            hintButton.onClick.Invoke();
+            Assert.True(settingPanel.activeSelf);
+            Assert.True(helpPanel.activeSelf);
+            Host.Click(KeyCode.Escape);
+            Assert.False(settingPanel.activeSelf);
+            Assert.False(helpPanel.activeSelf);
+        }
+
+        [Fact]
+        public void TheExploreManagerStartsTheCountdownWhichLoadsTheNextSceneAtZero()
+        {
+            BuildPlayer();
+            CountdownTimer timer = new GameObject("Countdown").AddComponent<CountdownTimer>();
+            TextMeshProUGUI shown = Ui<TextMeshProUGUI>("time");
+            GameObject timeUp = Ui<Image>("timeUp").gameObject;
+            Wire(timer, "countdownTime", 3f, "nextSceneName", "afterTime", "countdownText", shown, "nextlevelPanel", timeUp);
+            BuildManager();
+            Host.Frames(1);
+            Assert.Equal("3", shown.text);
+            Host.Frames(60);
+            Assert.Equal("2", shown.text);
+            Host.Frames(125);
+            Assert.True(timeUp.activeSelf);
+            Assert.Equal("0", shown.text);
+            Host.Frames(125);
+            Assert.Equal("afterTime", SceneManager.GetActiveScene().name);
+        }
+
+        [Theory]
+        [InlineData(typeof(DoorController))]
+        [InlineData(typeof(Behaviourtalk))]
+        public void ALeftClickFloatsTheBodyUpAndItComesDownOntoTheFloor(System.Type type)
+        {
+            GameObject floor = new GameObject("Floor", typeof(BoxCollider2D));
+            floor.tag = "Floor";
+            floor.transform.position = new Vector3(0f, -1f, 0f);
+            GameObject body = new GameObject("Body", typeof(Rigidbody2D), typeof(BoxCollider2D), type);
+            Host.Frames(1);
+            Host.Click(KeyCode.Mouse0);
+            Host.Frames(5);
+            Assert.True(body.transform.position.y > 0.05f);
+            Host.Frames(60);
+            Assert.Equal(0f, body.transform.position.y, 3);
+            Host.Frames(30);
+            Assert.Equal(0f, body.transform.position.y, 3);
+            Assert.Empty(Host.Exceptions);
         }
     }
 }
