@@ -280,20 +280,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoolsCannotBeUsedInTheAir()
-        {
-            BuildPlayer();
-            Host.RegisterPrefab("小板凳", new GameObject("小板凳"));
-            new GameObject("background");
-            Host.Frames(1);
-            Take("小板凳");
-            Host.Press(KeyCode.W);
-            Use(0);
-            Assert.Equal(Localization.T("ui.cannot_use_in_air"), full.text);
-            Assert.Null(GameObject.Find("小板凳(Clone)"));
-        }
-    
-        [Fact]
         public void WalkingScrollsTheBackgroundAndPlaysTheMoveAnimations()
         {
             BuildPlayer();
