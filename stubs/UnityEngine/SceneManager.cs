@@ -34,8 +34,14 @@ namespace UnityEngine.SceneManagement
             return Engine.SceneFor(Engine.ActiveSceneName);
         }
 
+        // A scene outside the build (the host's list, when it gives one) is not loaded, as in Unity.
         public static void LoadScene(string sceneName)
         {
+            if (!Application.CanStreamedLevelBeLoaded(sceneName))
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+                return;
+            }
             Debug.Log("[LoadScene] " + sceneName);
             Engine.pendingScene = sceneName;
         }
@@ -52,6 +58,11 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
+            if (!Application.CanStreamedLevelBeLoaded(sceneName))
+            {
+                LoadScene(sceneName);
+                return null;
+            }
             AsyncOperation op = new AsyncOperation();
             Engine.pendingOperations.Add(op);
             LoadScene(sceneName);
