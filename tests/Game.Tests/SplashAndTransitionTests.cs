@@ -33,13 +33,8 @@ namespace Game.Tests
             Material mask = new Material("CircleMask");
             Image logo = Ui<Image>("Logo"), circle = Ui<Image>("WhiteCircle"), star = Ui<Image>("StarGlow");
             logo.color = Color.red;
-            LogoToStarTransition splash = Add<LogoToStarTransition>("Splash");
-            Host.Set(splash, "logoImage", logo);
-            Host.Set(splash, "circleMaskMat", mask);
-            Host.Set(splash, "whiteCircle", circle);
-            Host.Set(splash, "starGlow", star);
-            Host.Set(splash, "autoLoadNextScene", true);
-            Host.Set(splash, "nextSceneName", "notice");
+            Make<LogoToStarTransition>("Splash", "logoImage", logo, "circleMaskMat", mask, "whiteCircle", circle,
+                "starGlow", star, "autoLoadNextScene", true, "nextSceneName", "notice");
 
             Host.Frames(120 + 45);
             Assert.NotSame(mask, logo.material);
@@ -62,8 +57,7 @@ namespace Game.Tests
             StarManager stars = Make<StarManager>("Stars", "starSprite", new Sprite("star", null), "starCount", 20,
                 "minAlpha", 0.5f, "maxAlpha", 0.5f, "minScale", 2f, "maxScale", 2f);
             Camera camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            new GameObject("bgm").AddComponent<AudioSource>();
-            dialogManager dialog = Add<dialogManager>("dialogManager");
+            dialogManager dialog = Dialog();
             Host.Frames(1);
             SpriteRenderer[] srs = stars.GetComponentsInChildren<SpriteRenderer>();
             Assert.Equal(20, srs.Length);
@@ -182,10 +176,17 @@ namespace Game.Tests
             Assert.Null(GameObject.Find("SceneBlackTransition"));
             Assert.Equal("scene3-1", Scene);
 
-            SceneBlackTransition.Load("scene4-1");
+            OverlayLoads("scene4-1");
+        }
+
+        // A Load that goes through: the scene is there two frames on, the overlay gone after its fade.
+        private static void OverlayLoads(string scene)
+        {
+            SceneBlackTransition.Load(scene);
             Host.Frames(2);
-            Assert.Equal("scene4-1", Scene);
+            Assert.Equal(scene, Scene);
             Host.Frames(60);
+            Assert.Null(GameObject.Find("SceneBlackTransition"));
         }
 
         [Fact]
@@ -199,10 +200,7 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find("SceneBlackTransition"));
                 Assert.Equal("TestScene", Scene);
 
-                SceneBlackTransition.Load("scene3-1");
-                Host.Frames(2);
-                Assert.Equal("scene3-1", Scene);
-                Host.Frames(60);
+                OverlayLoads("scene3-1");
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using TMPro;
@@ -20,9 +21,28 @@ namespace Game.Tests
         // file sets them, then activated.
         protected static T Make<T>(string name, params object[] fields) where T : Component
         {
+            return (T)Build(typeof(T), name, false, fields);
+        }
+
+        // The same with every UI reference of the script filled with a fresh element of its type.
+        protected static Component Filled(Type type, string name, params object[] fields)
+        {
+            return Build(type, name, true, fields);
+        }
+
+        private static Component Build(Type type, string name, bool fill, object[] fields)
+        {
             GameObject go = new GameObject(name);
             go.SetActive(false);
-            T c = go.AddComponent<T>();
+            Component c = go.AddComponent(type);
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Type t = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType;
+                if (!fill || !typeof(UIBehaviour).IsAssignableFrom(t)) continue;
+                GameObject ui = new GameObject(f.Name, typeof(RectTransform));
+                ui.transform.SetParent(go.transform, false);
+                f.SetValue(c, t == typeof(Button) ? Btn(ui) : ui.AddComponent(t));
+            }
             for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
             go.SetActive(true);
             return c;
@@ -63,29 +83,17 @@ namespace Game.Tests
             return panel;
         }
 
-        // Every UI reference of a script filled with a fresh element of its type.
-        protected static T Filled<T>(string name, params object[] fields) where T : Component
+        // The story scene's dialogManager (it needs the "bgm" source).
+        protected static dialogManager Dialog()
         {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            T c = go.AddComponent<T>();
-            foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                Type t = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType;
-                if (!typeof(UIBehaviour).IsAssignableFrom(t)) continue;
-                GameObject ui = new GameObject(f.Name, typeof(RectTransform));
-                ui.transform.SetParent(go.transform, false);
-                f.SetValue(c, t == typeof(Button) ? Btn(ui) : ui.AddComponent(t));
-            }
-            for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-            go.SetActive(true);
-            return c;
+            new GameObject("bgm").AddComponent<AudioSource>();
+            return Add<dialogManager>("dialogManager");
         }
 
         // The settings prefab the hub and menus hold (SettingsManager with all its controls).
         protected static SettingsManager Settings()
         {
-            return Filled<SettingsManager>("SettingsManager", "audioMixer", new AudioMixer("Mixer"));
+            return (SettingsManager)Filled(typeof(SettingsManager), "SettingsManager", "audioMixer", new AudioMixer("Mixer"));
         }
     }
 
@@ -128,12 +136,13 @@ namespace Game.Tests
         public void YlNoticeGoesToTheStartMenuOrOnceClearedToTheLastMenu(int cleared, string last, string target)
         {
             PlayerPrefs.SetInt("YLIF_Cleared", cleared);
-            if (last != null) PlayerPrefs.SetString("YLIF_LastMenu", last);
+            PlayerPrefs.SetString("YLIF_LastMenu", last);
             Make<NoticeylSkip>("Notice", "settingPre", SettingPre(out GameObject panel));
 
             Host.Click(KeyCode.Return);
             Host.Frames(1);
 
+            Assert.False(panel.activeSelf);
             Assert.Equal(target, Scene);
             Assert.Empty(Host.Exceptions);
         }
@@ -176,24 +185,14 @@ namespace Game.Tests
         }
 
         private Image[] fades;
-        private GameObject loadPanel;
 
-        private StartHubMenu HubMenu(params object[] fields)
+        private StartHubMenu HubMenu(GameObject settingPre = null, GameObject loadPanel = null)
         {
             fades = new[] { Ui<Image>("FadeCN"), Ui<Image>("FadeEN"), Ui<Image>("FadeJP") };
-            loadPanel = Ui<Image>("LoadPanel").gameObject;
-            object[] all = new object[] { "fadeImage", fades[0], "fadeImageEnglish", fades[1], "fadeImageJapanese", fades[2], "loadPanel", loadPanel };
-            StartHubMenu menu = Make<StartHubMenu>("StartHubMenu", Concat(all, fields));
+            StartHubMenu menu = Make<StartHubMenu>("StartHubMenu", "fadeImage", fades[0], "fadeImageEnglish", fades[1],
+                "fadeImageJapanese", fades[2], "loadPanel", loadPanel, "settingPre", settingPre);
             Host.Frames(1);
             return menu;
-        }
-
-        private static object[] Concat(object[] a, object[] b)
-        {
-            object[] r = new object[a.Length + b.Length];
-            a.CopyTo(r, 0);
-            b.CopyTo(r, a.Length);
-            return r;
         }
 
         [Theory]
@@ -221,7 +220,7 @@ namespace Game.Tests
         public void LoadOpensTheSaveManagersPanelInLoadModeAndEscClosesIt()
         {
             GameObject savePanel = SavePanel(out SaveLoadManager manager);
-            StartHubMenu menu = HubMenu("loadPanel", savePanel);
+            StartHubMenu menu = HubMenu(loadPanel: savePanel);
             Assert.False(savePanel.activeSelf);
 
             menu.Btn_OpenLoad();
@@ -237,7 +236,7 @@ namespace Game.Tests
         [Fact]
         public void SettingsTogglesItsPanelEscClosesItAndQuitQuits()
         {
-            StartHubMenu menu = HubMenu("settingPre", SettingPre(out GameObject panel));
+            StartHubMenu menu = HubMenu(SettingPre(out GameObject panel));
             Assert.False(panel.activeSelf);
 
             menu.Btn_OpenSettings();
@@ -270,8 +269,7 @@ namespace Game.Tests
         {
             File.WriteAllText(Path.Combine(Application.persistentDataPath, "readFlags.json"),
                 "{\"entries\":[{\"chapter\":\"scene2-1\",\"lines\":[3]}]}");
-            new GameObject("bgm").AddComponent<AudioSource>();
-            Add<dialogManager>("dialogManager");
+            Dialog();
             Transform root = new GameObject("Chapters").transform;
             Button read = Ui<Button>("scene2-1", root), unread = Ui<Button>("scene3-1", root);
             GameObject panel = Ui<Image>("ConfirmPanel").gameObject;
@@ -309,7 +307,7 @@ namespace Game.Tests
             PlayerPrefs.SetInt("CG_b", 2);
             GameObject tile = new GameObject("CGItem", typeof(Image), typeof(Button), typeof(CanvasGroup));
             Host.RegisterPrefab(null, tile);
-            var covers = new System.Collections.Generic.List<Sprite>();
+            var covers = new List<Sprite>();
             for (int i = 0; i < 13; i++) covers.Add(Cg("cover" + i));
             var group = new CGGalleryManager.CGGroup();
             foreach (string key in new[] { "a", "b", "c" })
@@ -321,12 +319,12 @@ namespace Game.Tests
             gallery = Make<CGGalleryManager>("Gallery", "cgGrid", grid, "cgItemPrefab", tile,
                 "prevPageButton", Ui<Button>("Prev"), "nextPageButton", Ui<Button>("Next"),
                 "pageText", Ui<TextMeshProUGUI>("Page"), "previewPanel", preview,
-                "cgCovers", covers, "cgGroups", new System.Collections.Generic.List<CGGalleryManager.CGGroup> { group, locked });
+                "cgCovers", covers, "cgGroups", new List<CGGalleryManager.CGGroup> { group, locked });
             Host.Set(gallery, "galleryPanel", gallery.gameObject);
             Host.Frames(1);
         }
 
-        private GameObject TileAt(int i) => Get<System.Collections.Generic.List<GameObject>>(gallery, "items")[i];
+        private GameObject TileAt(int i) => Get<List<GameObject>>(gallery, "items")[i];
 
         [Fact]
         public void GalleryLightsUnlockedTilesAndThePreviewStepsThroughUnlockedVariants()
@@ -373,9 +371,10 @@ namespace Game.Tests
         public void CloseButtonHidesItsPanel()
         {
             GameObject panel = Ui<Image>("Popup").gameObject;
-            Add<CloseButton>("Close").panelToClose = panel;
+            CloseButton close = Add<CloseButton>("Close");
+            close.panelToClose = panel;
 
-            UnityEngine.Object.FindObjectOfType<CloseButton>().ClosePanel();
+            close.ClosePanel();
 
             Assert.False(panel.activeSelf);
         }
@@ -391,7 +390,7 @@ namespace Game.Tests
         [Fact]
         public void BunnyHoverSwapsTheIconsAndShowsTheTooltipAndAClickOpensTheSurvey()
         {
-            BunnySurveyButton bunny = Filled<BunnySurveyButton>("Bunny", "tooltipPanel", Ui<Image>("Tooltip").gameObject);
+            var bunny = (BunnySurveyButton)Filled(typeof(BunnySurveyButton), "Bunny", "tooltipPanel", Ui<Image>("Tooltip").gameObject);
             Host.Frames(1);
             Assert.False(bunny.tooltipPanel.activeSelf);
             Assert.Equal(bunny.surveyTooltip, bunny.tooltipText.text);
@@ -416,8 +415,7 @@ namespace Game.Tests
         public void PanelLabelsComeFromTheCsvInTheChosenLanguage(Type panel, string field, string language, string expected)
         {
             Localization.Init(language);
-            MethodInfo filled = typeof(TitleSceneBase).GetMethod(nameof(Filled), BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(panel);
-            Component c = (Component)filled.Invoke(null, new object[] { "Panel", new object[0] });
+            Component c = Filled(panel, "Panel");
             TMP_Text task = c.GetType().GetField("taskText")?.GetValue(c) as TMP_Text;
             if (task != null) task.text = "ui.next.demo";
             Host.Frames(1);
