@@ -76,6 +76,7 @@ public class exploreStart : MonoBehaviour
 
         // The title is shown as given, without passing through Localization.
         StartCoroutine(ShowFloorText(background1name, 2.5f)); // 显示初始标题文本
+        StartCoroutine(ShowHintButtonAfterDelay(2.5f)); // 标题隐藏后显示提示按钮
         
         countdownTimer = FindObjectOfType<CountdownTimer>();
         if (countdownTimer != null)

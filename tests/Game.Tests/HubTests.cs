@@ -40,7 +40,7 @@ namespace Game.Tests
             explore = Make<exploreStart>("Manager", "characters", new[] { character }, "settingsButton", Ui<Button>("SettingsButton"),
                 "hintButton", hint, "helpPanel", helpPanel, "settingPre", SettingPre(out settingsPanel),
                 "floorText", Ui<TextMeshProUGUI>("Floor"), "backgroundParent", background);
-            hint.onClick.AddPersistentListenerInternal((UnityEngine.Events.UnityAction)explore.ToggleHint);
+            hint.gameObject.SetActive(false);
             Host.Frames(1);
         }
 
@@ -97,6 +97,8 @@ namespace Game.Tests
             Assert.True(settingsPanel.activeSelf);
             Host.Click(KeyCode.Escape);
             Assert.False(settingsPanel.activeSelf);
+            Assert.False(explore.hintButton.gameObject.activeSelf);
+            Host.Frames(150);
             explore.hintButton.onClick.Invoke();
             Assert.True(helpPanel.activeSelf);
 
