@@ -655,7 +655,8 @@ public class SaveLoadManager : MonoBehaviour
 
     private IEnumerable<string> PlayerPrefsKeys()
     {
-        yield break;
+        foreach (string item in ItemGridManager.allItemKeys)
+            if (PlayerPrefs.HasKey("FItem_" + item)) yield return "FItem_" + item;
     }
 
     public void GoToNextPage()
