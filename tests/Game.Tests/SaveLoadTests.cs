@@ -11,14 +11,8 @@ namespace Game.Tests
     public class SaveLoadTests : TestBase
     {
         private SaveLoadManager manager;
-        private dialogManager dialog;
-        private Transform panel;
 
-        // Every scene loaded is a story scene; its objects exist before the manager hears of the load.
-        public SaveLoadTests()
-        {
-            SceneManager.sceneLoaded += (scene, mode) => BuildStory();
-        }
+        private Transform panel => manager.savePanel.transform;
 
         private static string Data => Application.persistentDataPath;
 
@@ -34,6 +28,7 @@ namespace Game.Tests
             string[] cells = new string[24];
             cells[0] = "#";
             cells[1] = index.ToString();
+            cells[3] = "bg0";
             cells[4] = text;
             cells[5] = (index + 1).ToString();
             cells[6] = name;
@@ -41,8 +36,8 @@ namespace Game.Tests
         }
 
         // A story scene: bgm, the canvas with its setting bar and texts, the save panel, the fade
-        // image and the dialogue with its history.
-        private void BuildStory()
+        // image and the dialogue (three lines on the CG bg148, then the chapter end) with its history.
+        private static void BuildStory()
         {
             new GameObject("bgm").AddComponent<AudioSource>();
             Transform canvas = new GameObject("Canvas", typeof(RectTransform)).transform;
@@ -53,7 +48,7 @@ namespace Game.Tests
             Ui<TextMeshProUGUI>(canvas, "charName");
             Ui<Image>(canvas, "FadeImage");
 
-            panel = Ui<RectTransform>(canvas, "save Panel");
+            Transform panel = Ui<RectTransform>(canvas, "save Panel");
             Ui<TextMeshProUGUI>(panel, "slText");
             Ui<TextMeshProUGUI>(panel, "pageText");
             foreach (string b in new[] { "autoSaveLoadButton", "closebutton", "next", "previous" })
@@ -79,9 +74,10 @@ namespace Game.Tests
             history.historyPanel = Ui<RectTransform>(canvas, "historyPanel").gameObject;
             GameObject go = new GameObject("dialogManager");
             go.SetActive(false);
-            dialog = go.AddComponent<dialogManager>();
+            dialogManager dialog = go.AddComponent<dialogManager>();
             dialog.dialogDataFile = new TextAsset("story", string.Join("\n",
                 Row(0, "甲", "第一句"), Row(1, "乙", "第二句"), Row(2, "甲", "第三句"), "@"));
+            dialog.BackGround.Add(new Sprite("bg148", new Texture2D(4, 4)));
             dialog.bg = new GameObject("bg").AddComponent<SpriteRenderer>();
             dialog.settingBar = bar.gameObject;
             dialog.dialogueHistory = history;
@@ -89,17 +85,25 @@ namespace Game.Tests
             go.SetActive(true);
         }
 
-        // The manager made from its prefab (five slots a kind), then the story scene scene1-1 loaded.
-        private void Open()
+        // The manager made from its prefab (five slots a kind), then the story scene scene1-1
+        // loaded; every scene loaded is a story scene, its objects there before the load is heard.
+        internal static SaveLoadManager OpenStory()
         {
+            SceneManager.sceneLoaded += (scene, mode) => BuildStory();
             GameObject prefab = Host.RegisterPrefab("Prefabs/SaveLoadManager", new GameObject("SaveLoadManager"));
             SaveLoadManager asset = prefab.AddComponent<SaveLoadManager>();
             Host.Set(asset, "saveSlots", new Button[5]);
             Host.Set(asset, "loadSlots", new Button[5]);
             Host.Set(asset, "slotTexts", new TMP_Text[5]);
-            manager = Object.Instantiate(prefab).GetComponent<SaveLoadManager>();
+            SaveLoadManager manager = Object.Instantiate(prefab).GetComponent<SaveLoadManager>();
             SceneManager.LoadScene("scene1-1");
             Host.Frames(3);
+            return manager;
+        }
+
+        private void Open()
+        {
+            manager = OpenStory();
         }
 
         private T Find<T>(string path) where T : Component
@@ -289,6 +293,30 @@ namespace Game.Tests
             Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
             Assert.Equal("第三句", GameObject.Find("Canvas/dialogText").GetComponent<TMP_Text>().text);
             Assert.Empty(Host.Exceptions);
+        }
+
+        [Fact]
+        public void ASecondManagerFromThePrefabGivesWayToTheOneThatSurvived()
+        {
+            Open();
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/SaveLoadManager"));
+            Host.Frames(1);
+
+            Assert.Same(manager, Assert.Single(Object.FindObjectsOfType<SaveLoadManager>()));
+        }
+
+        [Fact]
+        public void ManualSavesNeverTakeTheAutosaveSlotAndEmptySlotsAskNothing()
+        {
+            Open();
+            SaveTo("slot1");
+            Assert.False(Find<Button>("Image/slot1").interactable);
+            Assert.False(File.Exists(Path.Combine(Data, "savegame_0.json")));
+
+            ClickBar("loadbutton");
+            Assert.False(Find<Button>("Image/slot3lo").interactable);
+            Find<Button>("Image/slot3lo").onClick.Invoke();
+            Assert.False(panel.Find("confirmPanel").gameObject.activeSelf);
         }
     }
 }

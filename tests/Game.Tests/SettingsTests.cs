@@ -1,0 +1,358 @@
+using System.Collections.Generic;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SettingsTests : TestBase
+    {
+        private SettingsManager settings;
+        private AudioMixer mixer;
+
+        private static T Ui<T>(Transform parent, string name) where T : Component => SaveLoadTests.Ui<T>(parent, name);
+
+        // A toggle-style button: its Image shows by opacity which choice is on.
+        private static Button Btn(Transform parent, string name)
+        {
+            Button b = Ui<Image>(parent, name).gameObject.AddComponent<Button>();
+            Ui<TextMeshProUGUI>(b.transform, "Text");
+            return b;
+        }
+
+        private static Slider Bar(Transform parent, string name, float max = 1f)
+        {
+            Slider s = Ui<Slider>(parent, name);
+            s.maxValue = max;
+            return s;
+        }
+
+        // The settings prefab: SettingsManager on its root, the controls under Canvas/Panel.
+        private SettingsManager Build()
+        {
+            GameObject root = new GameObject("Setting");
+            root.SetActive(false);
+            SettingsManager s = root.AddComponent<SettingsManager>();
+            Transform p = Ui<RectTransform>(Ui<RectTransform>(root.transform, "Canvas"), "Panel");
+            s.settingPanel = p.gameObject;
+            s.languageDropdown = Ui<TMP_Dropdown>(p, "language");
+            s.languageDropdown.AddOptions(new List<string> { "简体中文", "繁體中文", "English", "日本語" });
+            s.resolutionDropdown = Ui<TMP_Dropdown>(p, "resolution");
+            s.masterVolumeSlider = Bar(p, "master", 2f);
+            s.bgmVolumeSlider = Bar(p, "bgm", 2f);
+            s.muniVolumeSlider = Bar(p, "muni", 2f);
+            s.seVolumeSlider = Bar(p, "se", 2f);
+            s.audioMixer = mixer = new AudioMixer("Mixer");
+            s.moveSpeedSlider = Bar(p, "moveSpeed");
+            s.moveSpeedValueText = Ui<TextMeshProUGUI>(p, "moveSpeedText");
+            s.autoPlayIntervalSlider = Bar(p, "autoPlay");
+            s.skipAllOnButton = Btn(p, "skipOn");
+            s.skipAllOffButton = Btn(p, "skipOff");
+            s.voiceInterruptOnButton = Btn(p, "voiceOn");
+            s.voiceInterruptOffButton = Btn(p, "voiceOff");
+            s.streamModeButton = Btn(p, "stream");
+            s.normalModeButton = Btn(p, "normal");
+            s.dynamicCGOnButton = Btn(p, "cgOn");
+            s.dynamicCGOffButton = Btn(p, "cgOff");
+            s.effectOnButton = Btn(p, "wasd");
+            s.effectOffButton = Btn(p, "arrows");
+            Btn(p, "ResetButton");
+            s.pickUpKeyButton = Btn(p, "pickUp");
+            s.attackKeyButton = Btn(p, "attack");
+            s.openDoorKeyButton = Btn(p, "openDoor");
+            s.touchKeyButton = Btn(p, "touch");
+            s.backToTitleButton = Btn(p, "title");
+            s.quitGameButton = Btn(p, "quit");
+            root.SetActive(true);
+            Host.Frames(1);
+            return settings = s;
+        }
+
+        private static string Label(Button b) => b.GetComponentInChildren<TMP_Text>().text;
+
+        private float Db(string parameter)
+        {
+            Assert.True(mixer.GetFloatInternal(parameter, out float value));
+            return value;
+        }
+
+        // A new run of the game: the engine restarts on the same save folder.
+        private static void Restart()
+        {
+            Host.Reset("TestScene", Application.persistentDataPath);
+        }
+
+        [Fact]
+        public void TheLanguageDropdownSavesTheChoiceAndReloadsTheScene()
+        {
+            Build();
+            GameObject sceneObject = new GameObject("SceneObject");
+
+            settings.languageDropdown.value = 3;
+            Host.Frames(1);
+
+            Restart();
+            Assert.Equal(3, PlayerPrefs.GetInt("LanguageIndex"));
+            Assert.Equal("jp", PlayerPrefs.GetString("language"));
+            Assert.True(sceneObject == null);
+            Assert.Equal(3, Build().languageDropdown.value);
+        }
+
+        [Theory]
+        [InlineData(SystemLanguage.ChineseSimplified, "zh", 1)]
+        [InlineData(SystemLanguage.German, "en", 2)]
+        public void TheFirstStartPicksTheLanguageFromTheSystem(SystemLanguage system, string code, int index)
+        {
+            Application.systemLanguageOverride = system;
+            Build();
+
+            Assert.Equal(code, PlayerPrefs.GetString("language"));
+            Assert.Equal(index, PlayerPrefs.GetInt("LanguageIndex"));
+        }
+
+        [Fact]
+        public void AnIndexSavedUnderTheOldKeyIsKept()
+        {
+            PlayerPrefs.SetInt("Language", 2);
+            Build();
+
+            Assert.Equal(2, settings.languageDropdown.value);
+            Assert.Equal(2, PlayerPrefs.GetInt("LanguageIndex"));
+        }
+
+        [Fact]
+        public void TheResolutionDropdownAppliesAndRestoresTheChoice()
+        {
+            Build();
+            TMP_Dropdown dropdown = settings.resolutionDropdown;
+            Assert.Equal(new[] { "Full Screen / 全屏", "1280 x 720", "1600 x 900", "1920 x 1080", "2560 x 1440" },
+                dropdown.options.ConvertAll(o => o.text));
+            Assert.Equal(3, dropdown.value);
+
+            dropdown.value = 1;
+            Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+            Restart();
+            Assert.Equal(1, Build().resolutionDropdown.value);
+            Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+
+            settings.resolutionDropdown.value = 0;
+            Assert.Equal((1920, 1080, true), (Screen.width, Screen.height, Screen.fullScreen));
+            Restart();
+            Assert.Equal(0, Build().resolutionDropdown.value);
+            Assert.True(Screen.fullScreen);
+        }
+
+        [Fact]
+        public void TheVolumeSlidersSetTheMixerInDecibelsAndAreSaved()
+        {
+            Build();
+            Assert.Equal(-6.02f, Db("BGMVolume"), 2);
+            Assert.Equal(0.7f, settings.seVolumeSlider.value);
+
+            settings.masterVolumeSlider.value = 2f;
+            settings.bgmVolumeSlider.value = 1f;
+            settings.muniVolumeSlider.value = 0.1f;
+            settings.seVolumeSlider.value = 0f;
+
+            Assert.Equal((6.02f, 0f, -20f, -80f), (Db("MasterVolume"), Db("BGMVolume"), Db("MuniVolume"), Db("SEVolume")), new DbComparer());
+            Restart();
+            Build();
+            Assert.Equal(0.1f, settings.muniVolumeSlider.value);
+            Assert.Equal(6.02f, Db("MasterVolume"), 2);
+        }
+
+        private sealed class DbComparer : IEqualityComparer<(float, float, float, float)>
+        {
+            public bool Equals((float, float, float, float) a, (float, float, float, float) b) =>
+                System.Math.Abs(a.Item1 - b.Item1) < 0.01f && System.Math.Abs(a.Item2 - b.Item2) < 0.01f
+                && System.Math.Abs(a.Item3 - b.Item3) < 0.01f && System.Math.Abs(a.Item4 - b.Item4) < 0.01f;
+
+            public int GetHashCode((float, float, float, float) v) => 0;
+        }
+
+        [Fact]
+        public void TheTogglesAreSavedAndTheDialogueReloadsThem()
+        {
+            SaveLoadTests.OpenStory();
+            Build();
+            dialogManager dialog = Object.FindObjectOfType<dialogManager>();
+            SpriteRenderer bg = GameObject.Find("bg").GetComponent<SpriteRenderer>();
+            Sprite cg = bg.sprite;
+            Assert.Equal("bg148", cg.name);
+
+            settings.skipAllOnButton.onClick.Invoke();
+            settings.voiceInterruptOnButton.onClick.Invoke();
+            Assert.True(Get<bool>(dialog, "skipAll"));
+            Assert.True(Get<bool>(dialog, "interruptImmediate"));
+            Assert.False(settings.skipAllOnButton.interactable);
+            Assert.Equal(0f, settings.skipAllOffButton.image.color.a);
+
+            settings.streamModeButton.onClick.Invoke();
+            Assert.NotEqual(cg, bg.sprite);
+            settings.normalModeButton.onClick.Invoke();
+            Assert.Equal(cg, bg.sprite);
+            settings.dynamicCGOffButton.onClick.Invoke();
+            settings.autoPlayIntervalSlider.value = 0.8f;
+            settings.ClosesettingPanel();
+
+            Restart();
+            Assert.Equal((1, 1, 0, 0, 0.8f), (PlayerPrefs.GetInt("SkipAll"), PlayerPrefs.GetInt("VoiceInterrupt"),
+                PlayerPrefs.GetInt("StreamMode"), PlayerPrefs.GetInt("DynamicCG"), PlayerPrefs.GetFloat("AutoPlaySpeed", 0f)));
+            Build();
+            Assert.False(settings.dynamicCGOffButton.interactable);
+            Assert.Equal(0.8f, settings.autoPlayIntervalSlider.value);
+            Assert.False(settings.skipAllOnButton.interactable);
+        }
+
+        [Fact]
+        public void MoveSpeedIsSavedAndAppliedToTheExploreBattleAndHubControllers()
+        {
+            Build();
+            Assert.Equal("1.0x", settings.moveSpeedValueText.text);
+            exploreManager explore = Add<exploreManager>("explore");
+            BattleManager battle = Add<BattleManager>("battle");
+            exploreStart hub = Add<exploreStart>("hub");
+
+            settings.moveSpeedSlider.value = 1.6f;
+
+            Assert.Equal("1.6x", settings.moveSpeedValueText.text);
+            Assert.Equal((4f, 4f, 4f), (explore.backgroundMoveSpeed, battle.backgroundMoveSpeed, hub.backgroundMoveSpeed));
+            settings.ClosesettingPanel();
+            Restart();
+            Assert.Equal(1.6f, Build().moveSpeedSlider.value);
+        }
+
+        [Fact]
+        public void TheKeyModeAppliesToEveryControllerWithAKeyMap()
+        {
+            Build();
+            Component[] controllers = { Add<exploreManager>("explore"), Add<BattleManager>("battle"), Add<exploreStart>("hub"), Add<Doordect>("door") };
+
+            settings.effectOffButton.onClick.Invoke();
+            Assert.Equal(1, PlayerPrefs.GetInt("KeybindMode"));
+            Assert.All(controllers, c => Assert.Equal(KeyCode.LeftArrow, Get<KeyCode>(c, "leftKey")));
+            Assert.False(settings.effectOffButton.interactable);
+
+            settings.effectOnButton.onClick.Invoke();
+            Assert.All(controllers, c => Assert.Equal(KeyCode.A, Get<KeyCode>(c, "leftKey")));
+        }
+
+        [Fact]
+        public void RebindingShowsAnUnderscoreThenSavesAndShowsTheNextKey()
+        {
+            Build();
+            Assert.Equal(new[] { "LMB", "RMB", "F", "C" }, new[] { Label(settings.pickUpKeyButton), Label(settings.attackKeyButton), Label(settings.openDoorKeyButton), Label(settings.touchKeyButton) });
+            Assert.Equal(KeyCode.F, settings.GetKey("OpenDoor"));
+
+            settings.attackKeyButton.onClick.Invoke();
+            Assert.Equal("_", Label(settings.attackKeyButton));
+            Host.Frames(1);
+            Host.Click(KeyCode.Space);
+
+            Assert.Equal("SPC", Label(settings.attackKeyButton));
+            Assert.Equal("Space", PlayerPrefs.GetString("Attack_Key"));
+            Assert.Equal(KeyCode.Space, settings.GetKey("Attack"));
+            Assert.Equal("空格 - 攻击", settings.FormatHint("攻击", settings.GetKey("Attack")));
+            Assert.Equal("鼠标左键 - 拾取", settings.FormatHint("拾取", settings.GetKey("PickUp")));
+            Assert.Equal(KeyCode.None, settings.GetKey("Jump"));
+        }
+
+        [Fact]
+        public void ResetReloadsTheStageAndBackToTitleLoadsTheTitleOnce()
+        {
+            SceneManager.LoadScene("scene1-1");
+            Host.Frames(1);
+            Build();
+            GameObject stageObject = new GameObject("StageObject");
+
+            GameObject.Find("ResetButton").GetComponent<Button>().onClick.Invoke();
+            Host.Frames(1);
+            Assert.True(stageObject == null);
+            Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
+
+            settings.backToTitleButton.onClick.Invoke();
+            Host.Frames(1);
+            Assert.Equal("startYLif", SceneManager.GetActiveScene().name);
+            GameObject titleObject = new GameObject("TitleObject");
+            settings.backToTitleButton.onClick.Invoke();
+            Host.Frames(1);
+            Assert.True(titleObject != null);
+            Assert.True(settings != null);
+        }
+
+        [Fact]
+        public void QuitAndCloseSaveTheSettings()
+        {
+            Build();
+            PlayerPrefs.SetInt("SkipAll", 1);
+            settings.ClosesettingPanel();
+            Assert.False(settings.settingPanel.activeSelf);
+            Assert.Contains("SkipAll", File.ReadAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json")));
+
+            settings.quitGameButton.onClick.Invoke();
+            Assert.True(Application.quitCalled);
+        }
+
+        [Fact]
+        public void TheFirstManagerSurvivesSceneLoadsAndLaterCopiesGo()
+        {
+            SettingsManager first = Build();
+            SceneManager.LoadScene("scene1-1");
+            Host.Frames(1);
+            Build();
+            Host.Frames(1);
+
+            Assert.Same(first, SettingsManager.instance);
+            Assert.Same(first, Assert.Single(Object.FindObjectsOfType<SettingsManager>()));
+        }
+
+        // The scene's settings button and its panel under a parent that starts hidden.
+        private (Button, GameObject) SettingsButton(bool viaPrefab)
+        {
+            Transform pre = new GameObject("Setting", typeof(RectTransform)).transform;
+            GameObject settingPanel = Ui<Image>(Ui<RectTransform>(pre, "Canvas"), "Panel").gameObject;
+            Ui<Image>(settingPanel.transform.parent, "Other");
+            settingPanel.transform.parent.gameObject.SetActive(false);
+            GameObject go = new GameObject("SettingsButton", typeof(RectTransform));
+            go.SetActive(false);
+            SimpleSettingsButton button = go.AddComponent<SimpleSettingsButton>();
+            if (viaPrefab) button.settingPre = pre.gameObject;
+            else button.settingPanel = settingPanel;
+            go.SetActive(true);
+            Host.Frames(1);
+            return (go.GetComponent<Button>(), settingPanel);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheSettingsButtonOrEscTogglesThePanel(bool viaPrefab)
+        {
+            (Button button, GameObject panel) = SettingsButton(viaPrefab);
+            Assert.False(panel.activeInHierarchy);
+
+            button.onClick.Invoke();
+            Assert.True(panel.activeInHierarchy);
+            Assert.Equal(1, panel.transform.GetSiblingIndex());
+            Host.Click(KeyCode.Escape);
+            Assert.False(panel.activeInHierarchy);
+            Host.Click(KeyCode.Escape);
+            Assert.True(panel.activeInHierarchy);
+        }
+
+        [Fact]
+        public void ASettingsButtonEnabledAgainStillOpensWithOneClick()
+        {
+            (Button button, GameObject panel) = SettingsButton(false);
+            button.gameObject.SetActive(false);
+            button.gameObject.SetActive(true);
+
+            button.onClick.Invoke();
+            Assert.True(panel.activeInHierarchy);
+        }
+    }
+}
