@@ -10,6 +10,9 @@ namespace Game.Tests
 {
     public class SaveLoadTests : TestBase
     {
+        // No test may leave an exception thrown inside the scripts.
+        public override void Dispose() => Assert.Empty(Host.Exceptions);
+
         private SaveLoadManager manager;
 
         private Transform panel => manager.savePanel.transform;
@@ -141,7 +144,6 @@ namespace Game.Tests
             Assert.Equal((480, 270), (thumb.width, thumb.height));
             Assert.Contains("第1-1章", SlotText(2));
             Assert.Contains("乙：「第二句」", SlotText(2));
-            Assert.Empty(Host.Exceptions);
         }
 
         private void Hover(string slot, bool enter)
@@ -271,7 +273,6 @@ namespace Game.Tests
             Assert.Equal("第二句", GameObject.Find("Canvas/dialogText").GetComponent<TMP_Text>().text);
             Assert.Equal((9, 7), (PlayerPrefs.GetInt("yuluoAffection"), PlayerPrefs.GetInt("xingxiaAffection")));
             Assert.Contains("knife", PlayerPrefs.GetString("FItem_knife"));
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]
@@ -292,7 +293,6 @@ namespace Game.Tests
             Host.Frames(60);
             Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
             Assert.Equal("第三句", GameObject.Find("Canvas/dialogText").GetComponent<TMP_Text>().text);
-            Assert.Empty(Host.Exceptions);
         }
 
         [Fact]

@@ -11,6 +11,9 @@ namespace Game.Tests
 {
     public class SettingsTests : TestBase
     {
+        // No test may leave an exception thrown inside the scripts.
+        public override void Dispose() => Assert.Empty(Host.Exceptions);
+
         private SettingsManager settings;
         private AudioMixer mixer;
 
@@ -42,31 +45,17 @@ namespace Game.Tests
             s.languageDropdown = Ui<TMP_Dropdown>(p, "language");
             s.languageDropdown.AddOptions(new List<string> { "简体中文", "繁體中文", "English", "日本語" });
             s.resolutionDropdown = Ui<TMP_Dropdown>(p, "resolution");
-            s.masterVolumeSlider = Bar(p, "master", 2f);
-            s.bgmVolumeSlider = Bar(p, "bgm", 2f);
-            s.muniVolumeSlider = Bar(p, "muni", 2f);
-            s.seVolumeSlider = Bar(p, "se", 2f);
+            foreach (string volume in new[] { "master", "bgm", "muni", "se" })
+                Host.Set(s, volume + "VolumeSlider", Bar(p, volume, 2f));
             s.audioMixer = mixer = new AudioMixer("Mixer");
             s.moveSpeedSlider = Bar(p, "moveSpeed");
             s.moveSpeedValueText = Ui<TextMeshProUGUI>(p, "moveSpeedText");
             s.autoPlayIntervalSlider = Bar(p, "autoPlay");
-            s.skipAllOnButton = Btn(p, "skipOn");
-            s.skipAllOffButton = Btn(p, "skipOff");
-            s.voiceInterruptOnButton = Btn(p, "voiceOn");
-            s.voiceInterruptOffButton = Btn(p, "voiceOff");
-            s.streamModeButton = Btn(p, "stream");
-            s.normalModeButton = Btn(p, "normal");
-            s.dynamicCGOnButton = Btn(p, "cgOn");
-            s.dynamicCGOffButton = Btn(p, "cgOff");
-            s.effectOnButton = Btn(p, "wasd");
-            s.effectOffButton = Btn(p, "arrows");
+            foreach (string button in new[] { "skipAllOnButton", "skipAllOffButton", "voiceInterruptOnButton", "voiceInterruptOffButton",
+                "streamModeButton", "normalModeButton", "dynamicCGOnButton", "dynamicCGOffButton", "effectOnButton", "effectOffButton",
+                "pickUpKeyButton", "attackKeyButton", "openDoorKeyButton", "touchKeyButton", "backToTitleButton", "quitGameButton" })
+                Host.Set(s, button, Btn(p, button));
             Btn(p, "ResetButton");
-            s.pickUpKeyButton = Btn(p, "pickUp");
-            s.attackKeyButton = Btn(p, "attack");
-            s.openDoorKeyButton = Btn(p, "openDoor");
-            s.touchKeyButton = Btn(p, "touch");
-            s.backToTitleButton = Btn(p, "title");
-            s.quitGameButton = Btn(p, "quit");
             root.SetActive(true);
             Host.Frames(1);
             return settings = s;
@@ -158,20 +147,14 @@ namespace Game.Tests
             settings.muniVolumeSlider.value = 0.1f;
             settings.seVolumeSlider.value = 0f;
 
-            Assert.Equal((6.02f, 0f, -20f, -80f), (Db("MasterVolume"), Db("BGMVolume"), Db("MuniVolume"), Db("SEVolume")), new DbComparer());
+            Assert.Equal(6.02f, Db("MasterVolume"), 2);
+            Assert.Equal(0f, Db("BGMVolume"), 2);
+            Assert.Equal(-20f, Db("MuniVolume"), 2);
+            Assert.Equal(-80f, Db("SEVolume"), 2);
             Restart();
             Build();
             Assert.Equal(0.1f, settings.muniVolumeSlider.value);
             Assert.Equal(6.02f, Db("MasterVolume"), 2);
-        }
-
-        private sealed class DbComparer : IEqualityComparer<(float, float, float, float)>
-        {
-            public bool Equals((float, float, float, float) a, (float, float, float, float) b) =>
-                System.Math.Abs(a.Item1 - b.Item1) < 0.01f && System.Math.Abs(a.Item2 - b.Item2) < 0.01f
-                && System.Math.Abs(a.Item3 - b.Item3) < 0.01f && System.Math.Abs(a.Item4 - b.Item4) < 0.01f;
-
-            public int GetHashCode((float, float, float, float) v) => 0;
         }
 
         [Fact]
