@@ -19,6 +19,9 @@ namespace Game.Tests
 
         private static string Data => Application.persistentDataPath;
 
+        // A player's click: only an active, interactable button takes it.
+        internal static void Click(Button button) => Assert.True(button.ClickInternal());
+
         internal static T Ui<T>(Transform parent, string name) where T : Component
         {
             GameObject go = new GameObject(name, typeof(RectTransform), typeof(T));
@@ -118,7 +121,7 @@ namespace Game.Tests
 
         private void ClickBar(string button)
         {
-            GameObject.Find("Canvas/setting bar/" + button).GetComponent<Button>().onClick.Invoke();
+            Click(GameObject.Find("Canvas/setting bar/" + button).GetComponent<Button>());
             Host.Frames(2);
         }
 
@@ -134,7 +137,7 @@ namespace Game.Tests
             Assert.True(panel.gameObject.activeSelf);
             Assert.Equal("存档", Find<TMP_Text>("slText").text);
             Assert.False(Find<Button>("Image/slot2lo").gameObject.activeSelf);
-            Find<Button>("Image/slot2").onClick.Invoke();
+            Click(Find<Button>("Image/slot2"));
 
             GameData data = JsonUtility.FromJson<GameData>(File.ReadAllText(Path.Combine(Data, "savegame_1.json")));
             Assert.Equal(("scene1-1", 2, "第二句", "乙", 9), (data.sceneName, data.diaIndex, data.dialogTextContent, data.dialogSpeakerName, data.yuluoAffection));
@@ -158,7 +161,7 @@ namespace Game.Tests
         private void SaveTo(string slot)
         {
             ClickBar("savebutton");
-            Find<Button>("Image/" + slot).onClick.Invoke();
+            Click(Find<Button>("Image/" + slot));
         }
 
         private int SavedIndex(int file) =>
@@ -173,16 +176,16 @@ namespace Game.Tests
             GameObject confirm = panel.Find("confirmPanel").gameObject;
             Assert.False(confirm.activeSelf);
 
-            Find<Button>("Image/slot2").onClick.Invoke();
+            Click(Find<Button>("Image/slot2"));
             Assert.True(confirm.activeSelf);
             Assert.Equal("覆盖此存档？", Find<TMP_Text>("confirmPanel/confirmtext").text);
             Assert.Equal("覆盖", Find<TMP_Text>("confirmPanel/confirmButton/Text").text);
-            Find<Button>("confirmPanel/cancelButton").onClick.Invoke();
+            Click(Find<Button>("confirmPanel/cancelButton"));
             Assert.False(confirm.activeSelf);
             Assert.Equal(1, SavedIndex(1));
 
-            Find<Button>("Image/slot2").onClick.Invoke();
-            Find<Button>("confirmPanel/confirmButton").onClick.Invoke();
+            Click(Find<Button>("Image/slot2"));
+            Click(Find<Button>("confirmPanel/confirmButton"));
             Assert.Equal(2, SavedIndex(1));
         }
 
@@ -191,7 +194,7 @@ namespace Game.Tests
         {
             Open();
             SaveTo("slot2");
-            Find<Button>("Image/slot2").onClick.Invoke();
+            Click(Find<Button>("Image/slot2"));
 
             Host.Click(KeyCode.Escape);
             Assert.False(panel.Find("confirmPanel").gameObject.activeSelf);
@@ -230,16 +233,16 @@ namespace Game.Tests
             Open();
             ClickBar("savebutton");
             Button next = Find<Button>("next");
-            Find<Button>("previous").onClick.Invoke();
+            Click(Find<Button>("previous"));
             Assert.Equal("1/15", Find<TMP_Text>("pageText").text);
 
-            next.onClick.Invoke();
+            Click(next);
             Assert.Equal("2/15", Find<TMP_Text>("pageText").text);
-            Find<Button>("Image/slot2").onClick.Invoke();
+            Click(Find<Button>("Image/slot2"));
             Assert.True(File.Exists(Path.Combine(Data, "savegame_6.json")));
             Assert.Contains("第一句", SlotText(2));
 
-            for (int i = 0; i < 20; i++) next.onClick.Invoke();
+            for (int i = 0; i < 20; i++) Click(next);
             Assert.Equal("15/15", Find<TMP_Text>("pageText").text);
             Assert.Equal("Empty Slot", SlotText(2));
         }
@@ -260,9 +263,9 @@ namespace Game.Tests
             Host.Frames(3);
 
             ClickBar("loadbutton");
-            Find<Button>("Image/slot2lo").onClick.Invoke();
+            Click(Find<Button>("Image/slot2lo"));
             Assert.Equal("读取此存档？", Find<TMP_Text>("confirmPanel/confirmtext").text);
-            Find<Button>("confirmPanel/confirmButton").onClick.Invoke();
+            Click(Find<Button>("confirmPanel/confirmButton"));
             Host.Frames(10);
             Image fade = GameObject.Find("Canvas/FadeImage").GetComponent<Image>();
             Assert.InRange(fade.color.a, 0.1f, 0.9f);
@@ -286,10 +289,11 @@ namespace Game.Tests
             Assert.Equal(3, SavedIndex(0));
             Assert.True(File.Exists(Path.Combine(Data, "savethumb_0.jpg")));
 
-            ClickBar("loadbutton");
+            // The load and save buttons hide the autosave button; the hub menu opens the panel bare.
+            manager.OnClickLoad();
             Assert.StartsWith("<color=#F2ABB4>[自动存档]</color> ", SlotText(1));
             Assert.Contains("甲：「第三句」", SlotText(1));
-            Find<Button>("autoSaveLoadButton").onClick.Invoke();
+            Click(Find<Button>("autoSaveLoadButton"));
             Host.Frames(60);
             Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
             Assert.Equal("第三句", GameObject.Find("Canvas/dialogText").GetComponent<TMP_Text>().text);
@@ -309,7 +313,8 @@ namespace Game.Tests
         public void ManualSavesNeverTakeTheAutosaveSlotAndEmptySlotsAskNothing()
         {
             Open();
-            SaveTo("slot1");
+            ClickBar("savebutton");
+            Find<Button>("Image/slot1").onClick.Invoke();
             Assert.False(Find<Button>("Image/slot1").interactable);
             Assert.False(File.Exists(Path.Combine(Data, "savegame_0.json")));
 

@@ -16,6 +16,7 @@ namespace Game.Tests
 
         private SettingsManager settings;
         private AudioMixer mixer;
+        private Button closeButton;
 
         private static T Ui<T>(Transform parent, string name) where T : Component => SaveLoadTests.Ui<T>(parent, name);
 
@@ -56,6 +57,8 @@ namespace Game.Tests
                 "pickUpKeyButton", "attackKeyButton", "openDoorKeyButton", "touchKeyButton", "backToTitleButton", "quitGameButton" })
                 Host.Set(s, button, Btn(p, button));
             Btn(p, "ResetButton");
+            closeButton = Btn(p, "close");
+            closeButton.onClick.AddListener(s.ClosesettingPanel);
             root.SetActive(true);
             Host.Frames(1);
             return settings = s;
@@ -83,11 +86,12 @@ namespace Game.Tests
 
             settings.languageDropdown.value = 3;
             Host.Frames(1);
+            Assert.True(sceneObject == null);
+            Assert.True(settings != null);
 
             Restart();
             Assert.Equal(3, PlayerPrefs.GetInt("LanguageIndex"));
             Assert.Equal("jp", PlayerPrefs.GetString("language"));
-            Assert.True(sceneObject == null);
             Assert.Equal(3, Build().languageDropdown.value);
         }
 
@@ -167,20 +171,20 @@ namespace Game.Tests
             Sprite cg = bg.sprite;
             Assert.Equal("bg148", cg.name);
 
-            settings.skipAllOnButton.onClick.Invoke();
-            settings.voiceInterruptOnButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.skipAllOnButton);
+            SaveLoadTests.Click(settings.voiceInterruptOnButton);
             Assert.True(Get<bool>(dialog, "skipAll"));
             Assert.True(Get<bool>(dialog, "interruptImmediate"));
             Assert.False(settings.skipAllOnButton.interactable);
             Assert.Equal(0f, settings.skipAllOffButton.image.color.a);
 
-            settings.streamModeButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.streamModeButton);
             Assert.NotEqual(cg, bg.sprite);
-            settings.normalModeButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.normalModeButton);
             Assert.Equal(cg, bg.sprite);
-            settings.dynamicCGOffButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.dynamicCGOffButton);
             settings.autoPlayIntervalSlider.value = 0.8f;
-            settings.ClosesettingPanel();
+            SaveLoadTests.Click(closeButton);
 
             Restart();
             Assert.Equal((1, 1, 0, 0, 0.8f), (PlayerPrefs.GetInt("SkipAll"), PlayerPrefs.GetInt("VoiceInterrupt"),
@@ -204,7 +208,7 @@ namespace Game.Tests
 
             Assert.Equal("1.6x", settings.moveSpeedValueText.text);
             Assert.Equal((4f, 4f, 4f), (explore.backgroundMoveSpeed, battle.backgroundMoveSpeed, hub.backgroundMoveSpeed));
-            settings.ClosesettingPanel();
+            SaveLoadTests.Click(closeButton);
             Restart();
             Assert.Equal(1.6f, Build().moveSpeedSlider.value);
         }
@@ -215,12 +219,12 @@ namespace Game.Tests
             Build();
             Component[] controllers = { Add<exploreManager>("explore"), Add<BattleManager>("battle"), Add<exploreStart>("hub"), Add<Doordect>("door") };
 
-            settings.effectOffButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.effectOffButton);
             Assert.Equal(1, PlayerPrefs.GetInt("KeybindMode"));
             Assert.All(controllers, c => Assert.Equal(KeyCode.LeftArrow, Get<KeyCode>(c, "leftKey")));
             Assert.False(settings.effectOffButton.interactable);
 
-            settings.effectOnButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.effectOnButton);
             Assert.All(controllers, c => Assert.Equal(KeyCode.A, Get<KeyCode>(c, "leftKey")));
         }
 
@@ -231,7 +235,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "LMB", "RMB", "F", "C" }, new[] { Label(settings.pickUpKeyButton), Label(settings.attackKeyButton), Label(settings.openDoorKeyButton), Label(settings.touchKeyButton) });
             Assert.Equal(KeyCode.F, settings.GetKey("OpenDoor"));
 
-            settings.attackKeyButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.attackKeyButton);
             Assert.Equal("_", Label(settings.attackKeyButton));
             Host.Frames(1);
             Host.Click(KeyCode.Space);
@@ -252,16 +256,16 @@ namespace Game.Tests
             Build();
             GameObject stageObject = new GameObject("StageObject");
 
-            GameObject.Find("ResetButton").GetComponent<Button>().onClick.Invoke();
+            SaveLoadTests.Click(GameObject.Find("ResetButton").GetComponent<Button>());
             Host.Frames(1);
             Assert.True(stageObject == null);
             Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
 
-            settings.backToTitleButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.backToTitleButton);
             Host.Frames(1);
             Assert.Equal("startYLif", SceneManager.GetActiveScene().name);
             GameObject titleObject = new GameObject("TitleObject");
-            settings.backToTitleButton.onClick.Invoke();
+            SaveLoadTests.Click(settings.backToTitleButton);
             Host.Frames(1);
             Assert.True(titleObject != null);
             Assert.True(settings != null);
@@ -272,12 +276,15 @@ namespace Game.Tests
         {
             Build();
             PlayerPrefs.SetInt("SkipAll", 1);
-            settings.ClosesettingPanel();
-            Assert.False(settings.settingPanel.activeSelf);
+            SaveLoadTests.Click(settings.quitGameButton);
+            Assert.True(Application.quitCalled);
             Assert.Contains("SkipAll", File.ReadAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json")));
 
-            settings.quitGameButton.onClick.Invoke();
-            Assert.True(Application.quitCalled);
+            PlayerPrefs.SetInt("VoiceInterrupt", 1);
+            SaveLoadTests.Click(closeButton);
+            Assert.False(settings.settingPanel.activeSelf);
+            Restart();
+            Assert.Equal(1, PlayerPrefs.GetInt("VoiceInterrupt"));
         }
 
         [Fact]
@@ -318,7 +325,7 @@ namespace Game.Tests
             (Button button, GameObject panel) = SettingsButton(viaPrefab);
             Assert.False(panel.activeInHierarchy);
 
-            button.onClick.Invoke();
+            SaveLoadTests.Click(button);
             Assert.True(panel.activeInHierarchy);
             Assert.Equal(1, panel.transform.GetSiblingIndex());
             Host.Click(KeyCode.Escape);
@@ -334,7 +341,7 @@ namespace Game.Tests
             button.gameObject.SetActive(false);
             button.gameObject.SetActive(true);
 
-            button.onClick.Invoke();
+            SaveLoadTests.Click(button);
             Assert.True(panel.activeInHierarchy);
         }
     }
