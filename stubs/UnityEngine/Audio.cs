@@ -16,11 +16,13 @@ namespace UnityEngine
         }
     }
 
-    // Nothing is heard: the source remembers its clip, settings and whether it was told to play.
+    // Nothing is heard: the source remembers its clip, settings and whether it was told to play;
+    // a clip not looping stops once its length has passed.
     public sealed class AudioSource : Behaviour
     {
         private float volumeValue = 1f;
         private bool playing;
+        private float playStart;
 
         // The clip last given to PlayOneShot, and how many one-shots were played.
         internal AudioClip lastOneShot;
@@ -44,12 +46,13 @@ namespace UnityEngine
 
         public bool isPlaying
         {
-            get { return playing; }
+            get { return playing && (loop || Time.unscaledTime - playStart < clip.length); }
         }
 
         public void Play()
         {
             playing = clip != null;
+            playStart = Time.unscaledTime;
         }
 
         public void PlayOneShot(AudioClip clip)

@@ -108,6 +108,7 @@ namespace UnityEngine
         {
             cache.Clear();
             folderCache.Clear();
+            AssetBundle.loaded.Clear();
         }
 
         internal static string[] ExtensionsFor(Type type)
@@ -282,7 +283,7 @@ namespace UnityEngine
     // A bundle here is a plain zip archive whose entries are the assets, named by their paths.
     public sealed class AssetBundle : Object
     {
-        private static readonly Dictionary<string, AssetBundle> loaded = new Dictionary<string, AssetBundle>();
+        internal static readonly Dictionary<string, AssetBundle> loaded = new Dictionary<string, AssetBundle>();
 
         internal readonly string path;
         private readonly string[] entries;

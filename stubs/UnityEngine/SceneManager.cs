@@ -37,7 +37,8 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName)
         {
             Debug.Log("[LoadScene] " + sceneName);
-            Engine.pendingScene = sceneName;
+            // A scene given by its path (as a bundle lists it) is named by its file.
+            Engine.pendingScene = sceneName != null && sceneName.Contains('/') ? System.IO.Path.GetFileNameWithoutExtension(sceneName) : sceneName;
         }
 
         public static void LoadScene(int sceneBuildIndex)
