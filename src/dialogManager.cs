@@ -1059,7 +1059,6 @@ if (clip == null)
 
     if (seDic.TryGetValue(command, out AudioClip clip))
     {
-        seSource.loop = false;
         seSource.PlayOneShot(clip);
         return;
     }
