@@ -191,13 +191,13 @@ public class BattlePlayerTests : BattleScene
     }
 
     [Theory]
-    [InlineData("cn", "伤药", "点击使用时恢复5%的生命值")]
-    [InlineData("en", "Wound Salve", "Use to restore 5% HP")]
+    [InlineData("cn", "炸药", "可以爆破障碍物")]
+    [InlineData("en", "Explosive", "Can blast obstacles")]
     public void CheckingAnItemShowsItsNameAndDescription(string language, string name, string description)
     {
         PlayerPrefs.SetString("language", language);
         Build();
-        Thing("Salve", "Item", Vector3.zero).AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("伤药");
+        Thing("Salve", "Item", Vector3.zero).AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("炸药");
         Box(GameObject.Find("Salve"), 1f);
         Host.Frames(2);
         Host.Click(KeyCode.Mouse0);
