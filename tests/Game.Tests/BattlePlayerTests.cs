@@ -45,14 +45,14 @@ public class BattlePlayerTests : BattleScene
     }
 
     [Fact]
-    public void TheExplosiveShakesTheCameraBreaksTheBarrierAndHurtsEveryoneInRange()
+    public void TheExplosiveShakesTheCameraBreaksTheBarrierAndHurtsEveryoneInRangeAndView()
     {
         Build();
         GameObject barrier = Thing("Barrier", "barrier", Vector3.zero, background);
         barrier.AddComponent<BarrierHealth>();
         Box(barrier, 1f);
         HealthManager near = Enemy<WolfManager>("Wolf", 3f).GetComponent<HealthManager>();
-        HealthManager far = Enemy<WolfManager>("Wolf2", 40f).GetComponent<HealthManager>();
+        HealthManager far = Enemy<WolfManager>("Wolf2", 15f).GetComponent<HealthManager>();
         Use("炸药");
         Assert.NotEqual(new Vector3(0f, 0f, -10f), camera.transform.position);
         Assert.False(player.canMoveRight);
