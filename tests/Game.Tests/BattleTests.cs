@@ -35,15 +35,8 @@ public abstract class BattleScene : TestBase
     // What the scripts threw inside messages and coroutines fails the test.
     public override void Dispose() => Assert.Empty(Host.Exceptions);
 
-    protected static T Ui<T>(string name) where T : Component => Add<T>(name, typeof(RectTransform));
     protected static TextMeshProUGUI Text(string name) => Ui<TextMeshProUGUI>(name);
     protected static GameObject Go(string name) => new GameObject(name, typeof(RectTransform));
-
-    // Sets serialized fields given as name, value pairs.
-    protected static void Set(object target, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(target, (string)fields[i], fields[i + 1]);
-    }
 
     protected static GameObject Panel(string name)
     {
@@ -89,12 +82,7 @@ public abstract class BattleScene : TestBase
 
     protected void Build()
     {
-        PlayerPrefs.SetString("Attack_Key", "Mouse1");
-        PlayerPrefs.SetString("OpenDoor_Key", "F");
-        PlayerPrefs.SetString("PickUp_Key", "Mouse0");
-        GameObject settings = new GameObject("SettingsManager");
-        settings.SetActive(false);
-        SettingsManager.instance = settings.AddComponent<SettingsManager>();
+        CarriedSettings("Mouse0", "F", "Mouse1");
 
         camera = Thing("Main Camera", "MainCamera", new Vector3(0f, 0f, -10f));
         camera.AddComponent<Camera>();

@@ -51,16 +51,9 @@ namespace Game.Tests
             }
         }
 
-        protected static T UI<T>(string name, Component parent) where T : Component
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent.transform, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
-        }
-
         protected static Button Btn(string name, Component parent)
         {
-            return UI<Image>(name, parent).gameObject.AddComponent<Button>();
+            return Ui<Image>(name, parent).gameObject.AddComponent<Button>();
         }
 
         protected static SpriteRenderer SR(string name, Component parent = null)
@@ -87,7 +80,6 @@ namespace Game.Tests
             }
         }
 
-        protected static string Scene => SceneManager.GetActiveScene().name;
 
         protected static void Enter() => Host.Click(KeyCode.Return);
 
@@ -119,30 +111,30 @@ namespace Game.Tests
                 SR("charmouth", node);
             }
 
-            RectTransform canvas = UI<RectTransform>("Canvas", null);
+            RectTransform canvas = Ui<RectTransform>("Canvas", null);
             canvas.gameObject.AddComponent<Canvas>();
-            GameObject bar = UI<RectTransform>("setting bar", canvas).gameObject;
+            GameObject bar = Ui<RectTransform>("setting bar", canvas).gameObject;
             skip = Btn("skipbutton", bar.transform);
             auto = Btn("autobutton", bar.transform);
             Button settingsButton = Btn("settingsbutton", bar.transform);
             historyButton = Btn("historybutton", bar.transform);
             treeButton = Btn("historytree", bar.transform);
-            dialogText = UI<TextMeshProUGUI>("dialogText", canvas);
-            nameText = UI<TextMeshProUGUI>("charName", canvas);
-            statusText = UI<TextMeshProUGUI>("autotext", canvas);
-            memText = UI<TextMeshProUGUI>("memtxt", canvas);
-            dialoguePanel = UI<Image>("dialogPanel", canvas).gameObject;
-            Image fade = UI<Image>("fade", canvas);
-            heart = UI<Image>("heart", canvas).gameObject.AddComponent<UIAnim>();
+            dialogText = Ui<TextMeshProUGUI>("dialogText", canvas);
+            nameText = Ui<TextMeshProUGUI>("charName", canvas);
+            statusText = Ui<TextMeshProUGUI>("autotext", canvas);
+            memText = Ui<TextMeshProUGUI>("memtxt", canvas);
+            dialoguePanel = Ui<Image>("dialogPanel", canvas).gameObject;
+            Image fade = Ui<Image>("fade", canvas);
+            heart = Ui<Image>("heart", canvas).gameObject.AddComponent<UIAnim>();
             heart.frames = heartFrames;
-            modePanel = UI<Image>("modePanel", canvas).gameObject;
+            modePanel = Ui<Image>("modePanel", canvas).gameObject;
             storyButton = Btn("story", modePanel.transform);
             puzzleButton = Btn("puzzle", modePanel.transform);
-            historyPanel = UI<Image>("history", canvas).gameObject;
+            historyPanel = Ui<Image>("history", canvas).gameObject;
             historyClose = Btn("closebutton", historyPanel.transform);
-            historyText = UI<TextMeshProUGUI>("text", historyPanel.transform);
-            historyScroll = UI<ScrollRect>("scroll", historyPanel.transform);
-            treePanel = UI<Image>("tree", canvas).gameObject;
+            historyText = Ui<TextMeshProUGUI>("text", historyPanel.transform);
+            historyScroll = Ui<ScrollRect>("scroll", historyPanel.transform);
+            treePanel = Ui<Image>("tree", canvas).gameObject;
             treeClose = Btn("close", treePanel.transform);
 
             DialogueHistory history = new GameObject("DialogueHistory").AddComponent<DialogueHistory>();
@@ -152,7 +144,7 @@ namespace Game.Tests
             Host.Set(tree, "historyTreePanel", treePanel);
             Host.Set(tree, "closeTreeButton", treeClose);
             GameObject settings = new GameObject("Settings");
-            settingsPanel = UI<Image>("Panel", UI<Canvas>("Canvas", settings.transform)).gameObject;
+            settingsPanel = Ui<Image>("Panel", Ui<Canvas>("Canvas", settings.transform)).gameObject;
 
             GameObject effects = new GameObject("ScreenFlash");
             PostProcessVolume volume = effects.AddComponent<PostProcessVolume>();
@@ -497,8 +489,8 @@ namespace Game.Tests
             level.dialogDataFile = Resources.Load<TextAsset>("dialogue/level");
             level.sprites = portraits;
             level.image = image;
-            level.nameText = UI<TextMeshProUGUI>("name", null);
-            level.dialogText = UI<TextMeshProUGUI>("text", null);
+            level.nameText = Ui<TextMeshProUGUI>("name", null);
+            level.dialogText = Ui<TextMeshProUGUI>("text", null);
             next.onClick.AddListener(level.OnClickNext);
             go.SetActive(true);
             Host.Frames(1);

@@ -59,7 +59,7 @@ public class ExploreItemsTests : ExploreScene
     private SpriteRenderer BuildTable(string potionField, GameObject potion)
     {
         SpriteRenderer liquid = new GameObject("liquid").AddComponent<SpriteRenderer>();
-        Wire(usage, "liquid", liquid, potionField, potion);
+        Set(usage, "liquid", liquid, potionField, potion);
         Place("table", "synthesis");
         Host.Frames(1);
         return liquid;
@@ -102,7 +102,7 @@ public class ExploreItemsTests : ExploreScene
     {
         BuildPlayer();
         GameObject crack = new GameObject("crack");
-        Wire(usage, "crackVisual", crack);
+        Set(usage, "crackVisual", crack);
         GameObject door = Place("door", "psdoor", 5f);
         Host.Frames(1);
         Take("炸药");
@@ -119,7 +119,7 @@ public class ExploreItemsTests : ExploreScene
     {
         BuildPlayer();
         GameObject house = new GameObject("house"), hidden = new GameObject("hiddendoor");
-        Wire(usage, "objectToMove", house, "hiddendoor", hidden);
+        Set(usage, "objectToMove", house, "hiddendoor", hidden);
         Host.Frames(1);
         Assert.False(hidden.activeSelf);
         Take("控制按钮");

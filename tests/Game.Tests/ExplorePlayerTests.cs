@@ -22,28 +22,11 @@ public abstract class ExploreScene : TestBase
     protected Image aki;
     protected TMP_InputField code;
 
-    protected static T Ui<T>(string name, Component parent = null) where T : Component
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
-    protected static void Wire(object target, params object[] fields)
-    {
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(target, (string)fields[i], fields[i + 1]);
-    }
-
     // The persistent settings object from the title, with the saved bindings E (pick up), F (doors), C (touch).
     protected static void BindKeys()
     {
-        PlayerPrefs.SetString("PickUp_Key", "E");
-        PlayerPrefs.SetString("OpenDoor_Key", "F");
         PlayerPrefs.SetString("Touch_Key", "C");
-        PlayerPrefs.SetString("Attack_Key", "Mouse1");
-        GameObject settings = new GameObject("SettingsManager");
-        settings.SetActive(false);
-        SettingsManager.instance = settings.AddComponent<SettingsManager>();
+        CarriedSettings("E", "F", "Mouse1");
         exploreManager.isExternalAnimationPlaying = false;
     }
 
@@ -69,11 +52,11 @@ public abstract class ExploreScene : TestBase
         health = go.AddComponent<HealthManager>();
         nextPanel = Ui<Image>("nextlevel", canvas).gameObject;
         Ui<TextMeshProUGUI>("text", nextPanel.transform);
-        Wire(health, "isPlayer", true, "healthBar", Ui<Slider>("hp", canvas), "healthText", Ui<TextMeshProUGUI>("hpText", canvas),
+        Set(health, "isPlayer", true, "healthBar", Ui<Slider>("hp", canvas), "healthText", Ui<TextMeshProUGUI>("hpText", canvas),
             "nextlevelPanel", nextPanel, "dangerStatusIcon", new Sprite("danger", new Texture2D(1, 1)));
         full = Ui<TextMeshProUGUI>("full", canvas);
         usage = go.AddComponent<ItemUsageManager>();
-        Wire(usage, "fullText", full);
+        Set(usage, "fullText", full);
         player = go.AddComponent<Doordect>();
         itemPanel = Ui<Image>("itemDetails", canvas).gameObject;
         codePanel = Ui<Image>("passwordPanel", canvas).gameObject;
@@ -83,7 +66,7 @@ public abstract class ExploreScene : TestBase
         aki = Ui<Image>("aki", canvas);
         bubble = Ui<Image>("bubble", canvas).gameObject;
         tPanel = Ui<Image>("tPanel", canvas).gameObject;
-        Wire(player, "interactionText", interaction = Ui<TextMeshProUGUI>("interaction", canvas), "fullText", full,
+        Set(player, "interactionText", interaction = Ui<TextMeshProUGUI>("interaction", canvas), "fullText", full,
             "nextlevelPanel", nextPanel, "itemDetailsPanel", itemPanel, "passwordPanel", codePanel,
             "passwordInputField", code = Ui<TMP_InputField>("code", codePanel.transform),
             "useButton", use, "deleteButton", delete, "closeButton", Ui<Button>("close", itemPanel.transform),
@@ -141,7 +124,7 @@ public abstract class ExploreScene : TestBase
         Canvas canvas = Ui<Canvas>("SettingCanvas");
         settingPanel = Ui<Image>("Panel", Ui<Canvas>("Canvas", canvas)).gameObject;
         manager = new GameObject("exploreManager").AddComponent<exploreManager>();
-        Wire(manager, "characters", new[] { body }, "backgroundParent", background, "settingPre", canvas.gameObject,
+        Set(manager, "characters", new[] { body }, "backgroundParent", background, "settingPre", canvas.gameObject,
             "settingsButton", settingsButton = Ui<Button>("settings"), "hintButton", hintButton = Ui<Button>("hint"),
             "helpPanel", helpPanel = Ui<Image>("help").gameObject, "floorText", floorText = Ui<TextMeshProUGUI>("floor"));
     }
@@ -356,7 +339,7 @@ public class ExplorePlayerTests : ExploreScene
     {
         PlayerPrefs.SetInt("yuluoAffection", 40);
         BuildPlayer();
-        Wire(player, "itemsToCollect", new List<string> { "基地钥匙" }, "HasEventDoor", true,
+        Set(player, "itemsToCollect", new List<string> { "基地钥匙" }, "HasEventDoor", true,
             "eventsceneName", "Scene2-9-1");
         Host.Frames(1);
         Place("gate", "eventdoor", 5f);
@@ -380,7 +363,7 @@ public class ExplorePlayerTests : ExploreScene
     public void CollectingTheLevelsItemsShowsThePopupAndLoadsTheNextScene()
     {
         BuildPlayer();
-        Wire(player, "itemsToCollect", new List<string> { "员工证", "值班表" });
+        Set(player, "itemsToCollect", new List<string> { "员工证", "值班表" });
         Host.Frames(1);
         Take("员工证");
         Assert.False(nextPanel.activeSelf);
@@ -462,7 +445,7 @@ public class ExplorePlayerTests : ExploreScene
         GameObject hidden = Place("hiddenKey", "FItem", 20f);
         Place("rabbitLeft", "TouchItem", 3f);
         Place("rabbitDown", "TouchItem", 6f);
-        Wire(player, "touchOrder", new List<string> { "rabbitLeft", "rabbitDown" }, "HiddleFitem", "hiddenKey");
+        Set(player, "touchOrder", new List<string> { "rabbitLeft", "rabbitDown" }, "HiddleFitem", "hiddenKey");
         Host.Frames(1);
         Assert.False(hidden.activeSelf);
         Walk(player.gameObject, 3f);
@@ -485,7 +468,7 @@ public class ExplorePlayerTests : ExploreScene
         BuildPlayer();
         Place("rabbitDown", "TouchItem");
         Place("伤药", "Item", 5f);
-        Wire(player, "touchOrder", new List<string> { "rabbitLeft", "rabbitDown" });
+        Set(player, "touchOrder", new List<string> { "rabbitLeft", "rabbitDown" });
         Host.Frames(1);
         Host.Click(KeyCode.C);
         Assert.Equal(70, health.currentHealth);
@@ -543,7 +526,7 @@ public class ExplorePlayerTests : ExploreScene
         CountdownTimer timer = new GameObject("Countdown").AddComponent<CountdownTimer>();
         TextMeshProUGUI shown = Ui<TextMeshProUGUI>("time");
         GameObject timeUp = Ui<Image>("timeUp").gameObject;
-        Wire(timer, "countdownTime", 3f, "nextSceneName", "afterTime", "countdownText", shown, "nextlevelPanel", timeUp);
+        Set(timer, "countdownTime", 3f, "nextSceneName", "afterTime", "countdownText", shown, "nextlevelPanel", timeUp);
         BuildManager();
         Host.Frames(1);
         Assert.Equal("3", shown.text);

@@ -35,17 +35,17 @@ public class GridGameTests : ExploreScene
         GameObject go = Box("Character", 0f, 0f);
         go.AddComponent<Rigidbody2D>().gravityScale = 0f;
         piece = go.AddComponent<CharacterMovement>();
-        Wire(piece, "obstacleLayer", (LayerMask)(1 << 8), "gameOverPanel", gameOver, "xpoint_text", points = Ui<TextMeshProUGUI>("points"),
+        Set(piece, "obstacleLayer", (LayerMask)(1 << 8), "gameOverPanel", gameOver, "xpoint_text", points = Ui<TextMeshProUGUI>("points"),
             "round", round = Ui<TextMeshProUGUI>("round"), "chara_hp_text", hp = Ui<TextMeshProUGUI>("hp"),
             "chara_att_text", Ui<TextMeshProUGUI>("att"));
         GameObject foe = Box("Enemy", enemyX, enemyY);
         foe.tag = "enemy";
         enemy = foe.AddComponent<ItemMovement>();
-        Wire(enemy, "CharactertoMove", piece, "chara_hp_text", enemyHp = Ui<TextMeshProUGUI>("enemyHp"),
+        Set(enemy, "CharactertoMove", piece, "chara_hp_text", enemyHp = Ui<TextMeshProUGUI>("enemyHp"),
             "chara_att_text", Ui<TextMeshProUGUI>("enemyAtt"));
-        Wire(go.AddComponent<CollisionHandler>(), "gameOverPanel", gameOver, "CharactertoMove", piece, "ItemtoMove", enemy);
+        Set(go.AddComponent<CollisionHandler>(), "gameOverPanel", gameOver, "CharactertoMove", piece, "ItemtoMove", enemy);
         button = new GameObject("MoveButton").AddComponent<ButtonController>();
-        Wire(button, "itemToMove", enemy, "CharactertoMove", piece);
+        Set(button, "itemToMove", enemy, "CharactertoMove", piece);
         Host.Frames(1);
     }
 
@@ -131,7 +131,7 @@ public class GridGameTests : ExploreScene
         GameObject panel = Ui<Image>("dialogue").gameObject;
         panel.SetActive(false);
         Button next = Ui<Button>("continue");
-        Wire(handler, "CharactertoMove", piece, "dialoguePanel", panel, "nameText", Ui<TextMeshProUGUI>("name"),
+        Set(handler, "CharactertoMove", piece, "dialoguePanel", panel, "nameText", Ui<TextMeshProUGUI>("name"),
             "dialogText", Ui<TextMeshProUGUI>("text"), "contiButton", next);
         Host.Frames(1);
         Assert.False(next.interactable);

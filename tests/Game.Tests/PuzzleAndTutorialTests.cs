@@ -40,7 +40,7 @@ public class PuzzleAndTutorialTests : ExploreScene
     {
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         PuzzleLightManager lights = new GameObject("Lights").AddComponent<PuzzleLightManager>();
-        Wire(lights, "glowSprite", new Sprite("glow", new Texture2D(1, 1)), "particleCount", 20);
+        Set(lights, "glowSprite", new Sprite("glow", new Texture2D(1, 1)), "particleCount", 20);
         Host.Frames(1);
         SpriteRenderer[] glows = lights.GetComponentsInChildren<SpriteRenderer>();
         Assert.Equal(20, glows.Length);
@@ -57,7 +57,7 @@ public class PuzzleAndTutorialTests : ExploreScene
         go.GetComponent<Rigidbody2D>().gravityScale = 0f;
         Component tutorial = go.AddComponent(type);
         panel = Ui<Image>("tPanel").gameObject;
-        Wire(tutorial, "tPanel", panel, "tPanelText", text = Ui<TextMeshProUGUI>("text", panel.transform),
+        Set(tutorial, "tPanel", panel, "tPanelText", text = Ui<TextMeshProUGUI>("text", panel.transform),
             "HuanText", Ui<TextMeshProUGUI>("huan"));
         Host.Frames(1);
         return tutorial;

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,6 +38,34 @@ namespace Game.Tests
         protected static T Add<T>(string name, params Type[] extra) where T : Component
         {
             return new GameObject(name, extra).AddComponent<T>();
+        }
+
+        protected static string Scene => SceneManager.GetActiveScene().name;
+
+        // Sets serialized fields given as name, value pairs, as a scene file does.
+        protected static void Set(object target, params object[] fields)
+        {
+            for (int i = 0; i < fields.Length; i += 2) Host.Set(target, (string)fields[i], fields[i + 1]);
+        }
+
+        // A UI element (an object with a RectTransform), under parent when one is given.
+        protected static T Ui<T>(string name, Component parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent.transform, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        // The settings object carried over from the title scene (inactive, as its own setup is the
+        // title's), with the key bindings its first start saved.
+        protected static void CarriedSettings(string pickUp, string openDoor, string attack)
+        {
+            PlayerPrefs.SetString("PickUp_Key", pickUp);
+            PlayerPrefs.SetString("OpenDoor_Key", openDoor);
+            PlayerPrefs.SetString("Attack_Key", attack);
+            GameObject settings = new GameObject("SettingsManager");
+            settings.SetActive(false);
+            SettingsManager.instance = settings.AddComponent<SettingsManager>();
         }
     }
 }

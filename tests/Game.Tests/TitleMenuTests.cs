@@ -15,7 +15,6 @@ namespace Game.Tests
     // Scene pieces the title-side tests share.
     public abstract class TitleSceneBase : TestBase
     {
-        protected static string Scene => SceneManager.GetActiveScene().name;
 
         // An object whose script reads its fields in Awake: made inactive, fields set as the scene
         // file sets them, then activated.
