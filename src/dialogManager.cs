@@ -1566,14 +1566,14 @@ public void ToggleSkip()
 }
 
 /// <summary>
-/// With SkipAll on, skipping refuses to start unless index dialogIndex + 1 is already marked read.
+/// With SkipAll on, skipping refuses to start unless the next line, dialogIndex, is already marked read.
 /// </summary>
 private void StartSkip()
 {
     string chapter = SceneManager.GetActiveScene().name;
-    if (skipAll && !IsLineRead(chapter, dialogIndex + 1))
+    if (skipAll && !IsLineRead(chapter, dialogIndex))
     {
-        Debug.Log($"第一行未读，禁止启动快进 {chapter}-{dialogIndex + 1}");
+        Debug.Log($"第一行未读，禁止启动快进 {chapter}-{dialogIndex}");
         return;
     }
 
@@ -1606,9 +1606,9 @@ private IEnumerator SkipDialogue()
     while (dialogRows.Length > 2)
     {
         ShowDialogRow();
-        if (skipAll && !IsLineRead(chapter, dialogIndex + 1))
+        if (skipAll && !IsLineRead(chapter, dialogIndex))
         {
-            Debug.Log($"停止快进：遇到未读行 {chapter}-{dialogIndex + 1}");
+            Debug.Log($"停止快进：遇到未读行 {chapter}-{dialogIndex}");
             StopSkip();
             yield break;
         }

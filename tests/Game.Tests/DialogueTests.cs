@@ -302,7 +302,7 @@ namespace Game.Tests
             skip.onClick.Invoke();
             Host.Frames(30);
 
-            Assert.NotEqual("cn0", dialogText.text);
+            Assert.Equal("cn3", dialogText.text);
             Assert.Equal("", statusText.text);
             var read = JsonUtility.FromJson<dialogManager.ReadDB>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "readFlags.json")));
             Assert.Equal(new List<int> { 0, 1, 2, 3 }, read.entries[0].lines);
