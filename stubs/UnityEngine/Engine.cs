@@ -102,22 +102,20 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool Call(Component target, string name, object arg = null)
+        internal static void Call(Component target, string name, object arg = null)
         {
-            if (!(target is MonoBehaviour) || target.destroyed) return false;
+            if (!(target is MonoBehaviour mb) || target.destroyed) return;
             MethodInfo m = FindMethod(target.GetType(), name);
-            if (m == null) return false;
+            if (m == null) return;
             try
             {
                 object[] args = m.GetParameters().Length == 1 ? new[] { arg } : null;
-                object result = m.Invoke(target, args);
-                if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine);
+                if (m.Invoke(target, args) is IEnumerator routine) StartCoroutine(mb, routine);
             }
             catch (TargetInvocationException e)
             {
                 Report(e.InnerException ?? e);
             }
-            return true;
         }
 
         internal static void Report(Exception e)
