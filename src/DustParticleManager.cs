@@ -111,6 +111,7 @@ public class DustParticleManager : MonoBehaviour
             Vector3 noiseMove = new Vector3(noiseX, noiseY, 0) * noiseStrength * Time.deltaTime;
 
             tr.localPosition += (driftMove * individualSpeedMult[i]) + noiseMove;
+            tr.position += (driftMove * individualSpeedMult[i]) + noiseMove;
 
             // 循环
             Vector3 lp = tr.localPosition;

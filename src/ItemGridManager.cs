@@ -57,7 +57,7 @@ public class ItemGridManager : MonoBehaviour
     /// This order sets the grid order. Each key is also used in the save key "FItem_" + key and in
     /// the "itemname." and "itemdesc." lookups.
     /// </summary>
-    internal static readonly List<string> allItemKeys = new List<string>
+    public static readonly List<string> allItemKeys = new List<string>
     {
         "shineredflower", "shovel", "Lightsaber", "knife",
         "vulnerary", "elixir", "hypnotic", "explosive"
