@@ -13,9 +13,6 @@ namespace UnityEngine
     {
         internal string currentState;
         private string shownState;
-        private float shownTime;
-        internal int currentLayer;
-        internal float normalizedTime;
         private ImmutableDictionary<string, bool> bools = ImmutableDictionary<string, bool>.Empty;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -47,7 +44,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(shownState, shownTime);
+            return new AnimatorStateInfo(shownState);
         }
 
         public bool GetBool(string name)
@@ -71,8 +68,6 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             currentState = stateName;
-            currentLayer = layer;
-            this.normalizedTime = float.IsInfinity(normalizedTime) ? 0f : normalizedTime;
         }
 
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer)
@@ -92,7 +87,6 @@ namespace UnityEngine
                 if (animator.enabled)
                 {
                     animator.shownState = animator.currentState;
-                    animator.shownTime = animator.normalizedTime;
                 }
             }
         }
@@ -116,12 +110,10 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         private readonly string state;
-        internal readonly float normalizedTimeInternal;
 
-        internal AnimatorStateInfo(string state, float normalizedTime)
+        internal AnimatorStateInfo(string state)
         {
             this.state = state;
-            normalizedTimeInternal = normalizedTime;
         }
 
         public int shortNameHash
@@ -166,12 +158,9 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Object
     {
-        internal float length;
-
-        internal AnimationClip(string name, float length = 1f)
+        internal AnimationClip(string name)
         {
             this.name = name;
-            this.length = length;
         }
     }
 }

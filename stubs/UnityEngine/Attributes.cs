@@ -12,46 +12,32 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute
     {
-        internal readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public class TooltipAttribute : PropertyAttribute
     {
-        internal readonly string tooltip;
-
         public TooltipAttribute(string tooltip)
         {
-            this.tooltip = tooltip;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class RangeAttribute : PropertyAttribute
     {
-        internal readonly float min;
-        internal readonly float max;
-
         public RangeAttribute(float min, float max)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class MinAttribute : PropertyAttribute
     {
-        internal readonly float min;
-
         public MinAttribute(float min)
         {
-            this.min = min;
         }
     }
 
@@ -77,11 +63,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
     {
-        internal readonly string menuItem;
-
         public ContextMenu(string itemName)
         {
-            menuItem = itemName;
         }
     }
 
@@ -114,20 +97,13 @@ namespace UnityEngine
         }
     }
 
-    // A static method the engine calls once when it starts (Host.Reset does this here).
+    // A static method Unity calls once when play starts. Nothing calls it here: a host run starts
+    // with its static state new, and Host.Reset resets only the engine's own.
     [AttributeUsage(AttributeTargets.Method, Inherited = false, AllowMultiple = false)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        private readonly RuntimeInitializeLoadType load;
-
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
         {
-            load = loadType;
-        }
-
-        internal RuntimeInitializeLoadType loadType
-        {
-            get { return load; }
         }
     }
 }

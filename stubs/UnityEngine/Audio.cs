@@ -14,6 +14,29 @@ namespace UnityEngine
             this.name = name;
             this.length = length;
         }
+
+        // A clip as long as a WAV file's samples last: its data size over the bytes a second of
+        // its "fmt " chunk's rate, channels and sample size takes; null when it has no such chunks.
+        internal static AudioClip FromWav(string name, byte[] wav)
+        {
+            float bytesPerSecond = 0f;
+            int at = 12;
+            while (at + 8 <= wav.Length)
+            {
+                string id = System.Text.Encoding.ASCII.GetString(wav, at, 4);
+                int size = BitConverter.ToInt32(wav, at + 4);
+                if (id == "fmt ")
+                {
+                    bytesPerSecond = BitConverter.ToInt32(wav, at + 12) * BitConverter.ToInt16(wav, at + 10) * (BitConverter.ToInt16(wav, at + 22) / 8f);
+                }
+                else if (id == "data" && bytesPerSecond > 0f)
+                {
+                    return new AudioClip(name, size / bytesPerSecond);
+                }
+                at += 8 + size + (size & 1);
+            }
+            return null;
+        }
     }
 
     // Nothing is heard: the source remembers its clip, settings and whether it was told to play;
@@ -24,9 +47,8 @@ namespace UnityEngine
         private bool playing;
         private float playStart;
 
-        // The clip last given to PlayOneShot, and how many one-shots were played.
+        // The clip last given to PlayOneShot.
         internal AudioClip lastOneShot;
-        internal int oneShotCount;
 
         public AudioClip clip { get; set; }
 
@@ -58,7 +80,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip)
         {
             lastOneShot = clip;
-            oneShotCount++;
         }
 
         public void Stop()

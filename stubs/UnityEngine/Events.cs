@@ -10,24 +10,22 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    // Listeners come in two kinds, as in Unity: persistent ones (wired in a scene; the host adds them
-    // with AddPersistentListenerInternal) and runtime ones (AddListener). RemoveListener and
-    // RemoveAllListeners only touch runtime listeners; Invoke calls persistent ones first.
+    // The listeners added with AddListener; Invoke calls them in the order they were added, from a
+    // copy of the list, so listeners may add or remove others while running.
     public abstract class UnityEventBase
     {
-        internal List<Delegate> persistentCalls = new List<Delegate>();
-        internal List<Delegate> runtimeCalls = new List<Delegate>();
+        internal List<Delegate> calls = new List<Delegate>();
 
         public void RemoveAllListeners()
         {
-            runtimeCalls.Clear();
+            calls.Clear();
         }
 
         internal void AddCall(Delegate call)
         {
             if (call != null)
             {
-                runtimeCalls.Add(call);
+                calls.Add(call);
             }
         }
 
@@ -35,38 +33,15 @@ namespace UnityEngine.Events
         {
             if (call != null)
             {
-                runtimeCalls.RemoveAll(d => d.Equals(call));
+                calls.RemoveAll(d => d.Equals(call));
             }
         }
 
-        // All listeners at the moment of the call, so listeners may add or remove others while running.
-        internal Delegate[] CallsSnapshot()
-        {
-            Delegate[] calls = new Delegate[persistentCalls.Count + runtimeCalls.Count];
-            persistentCalls.CopyTo(calls, 0);
-            runtimeCalls.CopyTo(calls, persistentCalls.Count);
-            return calls;
-        }
-
-        internal void AddPersistentListenerInternal(Delegate call)
-        {
-            if (call != null)
-            {
-                persistentCalls.Add(call);
-            }
-        }
-
-        internal int ListenerCountInternal
-        {
-            get { return persistentCalls.Count + runtimeCalls.Count; }
-        }
-
-        // A copy for Instantiate: same event type, persistent listeners kept, runtime listeners dropped.
+        // A copy for Instantiate: same event type, and no listeners, as added ones are not saved
+        // with the object.
         internal UnityEventBase CloneInternal()
         {
-            UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-            copy.persistentCalls.AddRange(persistentCalls);
-            return copy;
+            return (UnityEventBase)Activator.CreateInstance(GetType(), true);
         }
     }
 
@@ -84,7 +59,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (Delegate call in CallsSnapshot())
+            foreach (Delegate call in calls.ToArray())
             {
                 ((UnityAction)call)();
             }
@@ -105,17 +80,9 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (Delegate call in CallsSnapshot())
+            foreach (Delegate call in calls.ToArray())
             {
-                // A persistent listener may take no argument, as a scene can wire one.
-                if (call is UnityAction action)
-                {
-                    action();
-                }
-                else
-                {
-                    ((UnityAction<T0>)call)(arg0);
-                }
+                ((UnityAction<T0>)call)(arg0);
             }
         }
     }

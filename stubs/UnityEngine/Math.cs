@@ -81,11 +81,6 @@ namespace UnityEngine
             return new Vector3(v.x, v.y, 0f);
         }
 
-        internal static float DotInternal(Vector2 a, Vector2 b)
-        {
-            return a.x * b.x + a.y * b.y;
-        }
-
         private bool SameAs(Vector2 other)
         {
             return x.Equals(other.x) && y.Equals(other.y);
@@ -447,16 +442,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        internal static Color32 FromColorInternal(Color c)
-        {
-            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
-
-        private static byte ToByte(float f)
-        {
-            return (byte)MathF.Round(Mathf.Clamp01(f) * 255f);
-        }
-
         private bool SameAs(Color32 other)
         {
             return r == other.r && g == other.g && b == other.b && a == other.a;
@@ -636,13 +621,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random generator = new System.Random();
-
-        // Makes the sequence repeatable, e.g. for a test.
-        internal static void InitStateInternal(int seed)
-        {
-            generator = new System.Random(seed);
-        }
+        private static readonly System.Random generator = new System.Random();
 
         // 0..1, both ends included.
         public static float value

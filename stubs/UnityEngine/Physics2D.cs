@@ -132,12 +132,10 @@ namespace UnityEngine
     public class Collision2D
     {
         internal Collider2D colliderInternal;
-        internal Collider2D otherColliderInternal;
 
-        internal Collision2D(Collider2D collider, Collider2D otherCollider)
+        internal Collision2D(Collider2D collider)
         {
             colliderInternal = collider;
-            otherColliderInternal = otherCollider;
         }
 
         // The other object of the contact.
@@ -610,11 +608,11 @@ namespace UnityEngine
         {
             if (CanReceive(key.a))
             {
-                key.a.gameObject.Send(message, new Collision2D(key.b, key.a));
+                key.a.gameObject.Send(message, new Collision2D(key.b));
             }
             if (CanReceive(key.b))
             {
-                key.b.gameObject.Send(message, new Collision2D(key.a, key.b));
+                key.b.gameObject.Send(message, new Collision2D(key.a));
             }
         }
 

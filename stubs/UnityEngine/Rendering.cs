@@ -143,15 +143,11 @@ namespace UnityEngine
         }
     }
 
+    // Nothing is drawn, so a particle system has nothing to play.
     public sealed class ParticleSystem : Component
     {
-        internal bool isPlaying;
-        internal int playCount;
-
         public void Play()
         {
-            isPlaying = true;
-            playCount++;
         }
     }
 

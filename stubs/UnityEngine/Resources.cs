@@ -8,13 +8,13 @@ using System.Text;
 namespace UnityEngine
 {
     // Assets come from files under the Resources folder beside the game's dll, matched without
-    // regard to case: text files as TextAsset, images as (blank) Sprite and Texture2D, sounds as
+    // regard to case: text files as TextAsset, images as (blank) Sprite and Texture2D, WAV sounds as
     // AudioClip. Prefabs are the objects the host registered under the path.
     public static class Resources
     {
         internal static readonly string[] TextExtensions = { ".txt", ".json", ".csv", ".bytes" };
         internal static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
-        internal static readonly string[] AudioExtensions = { ".wav", ".ogg", ".mp3" };
+        internal static readonly string[] AudioExtensions = { ".wav" };
 
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static readonly Dictionary<string, Object[]> folderCache = new Dictionary<string, Object[]>();
@@ -150,7 +150,7 @@ namespace UnityEngine
             }
             if (Array.IndexOf(AudioExtensions, ext) >= 0 && (type == typeof(AudioClip) || type == typeof(Object)))
             {
-                return new AudioClip(name, 1f);
+                return AudioClip.FromWav(name, data);
             }
             if (Array.IndexOf(TextExtensions, ext) >= 0 && (type == typeof(TextAsset) || type == typeof(Object)))
             {
@@ -399,11 +399,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        internal static IEnumerable<AssetBundle> Loaded
-        {
-            get { return loaded.Values; }
         }
 
         private string FindAsset(string name)

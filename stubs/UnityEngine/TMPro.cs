@@ -26,20 +26,10 @@ namespace TMPro
     {
         private string m_Text = "";
 
-        // The text component that shows the input, if the host wires one.
-        internal TMP_Text m_TextComponent;
-
         public string text
         {
             get { return m_Text; }
-            set
-            {
-                m_Text = value ?? "";
-                if (m_TextComponent != null)
-                {
-                    m_TextComponent.text = m_Text;
-                }
-            }
+            set { m_Text = value ?? ""; }
         }
     }
 
@@ -67,9 +57,6 @@ namespace TMPro
         private int m_Value;
         private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        // The label showing the chosen option, if the host wires one.
-        internal TMP_Text m_CaptionText;
-
         // Shown while nothing is chosen; with one, the value may be -1 (no selection).
         internal Graphic m_Placeholder;
 
@@ -79,7 +66,6 @@ namespace TMPro
             set
             {
                 m_Options = value ?? new List<OptionData>();
-                RefreshShownValue();
             }
         }
 
@@ -107,14 +93,12 @@ namespace TMPro
             {
                 m_Options.Add(new OptionData(option));
             }
-            RefreshShownValue();
         }
 
         public void ClearOptions()
         {
             m_Options.Clear();
             m_Value = 0;
-            RefreshShownValue();
         }
 
         private void Set(int input, bool sendCallback)
@@ -130,26 +114,9 @@ namespace TMPro
                 return;
             }
             m_Value = newValue;
-            RefreshShownValue();
             if (sendCallback && m_OnValueChanged != null)
             {
                 m_OnValueChanged.Invoke(m_Value);
-            }
-        }
-
-        internal void RefreshShownValue()
-        {
-            if (m_CaptionText == null)
-            {
-                return;
-            }
-            if (m_Value >= 0 && m_Value < m_Options.Count)
-            {
-                m_CaptionText.text = m_Options[m_Value].text ?? "";
-            }
-            else
-            {
-                m_CaptionText.text = "";
             }
         }
     }

@@ -77,11 +77,9 @@ namespace UnityEngine
             format = textureFormat;
         }
 
-        internal int applyCount;
-
+        // The pixels are already where reads find them; nothing is uploaded.
         public void Apply()
         {
-            applyCount++;
         }
 
         // Copies from RenderTexture.active, or from the screen, which is blank.
@@ -106,13 +104,6 @@ namespace UnityEngine
                 data[i * 4 + 2] = colors[i].b;
                 data[i * 4 + 3] = colors[i].a;
             }
-        }
-
-        internal Color32 GetPixel32Internal(int x, int y)
-        {
-            int i = (y * width + x) * 4;
-            byte[] data = Pixels;
-            return new Color32(data[i], data[i + 1], data[i + 2], data[i + 3]);
         }
     }
 

@@ -86,9 +86,6 @@ namespace UnityEngine.UI
         private bool m_Interactable = true;
         private Transition m_Transition;
 
-        // The graphic the selectable tints; when unset, the Image on the same object.
-        internal Graphic targetGraphic;
-
         public bool interactable
         {
             get { return m_Interactable; }
@@ -101,16 +98,10 @@ namespace UnityEngine.UI
             set { m_Transition = value; }
         }
 
+        // The Image on the same object.
         public Image image
         {
-            get
-            {
-                if (targetGraphic != null)
-                {
-                    return targetGraphic as Image;
-                }
-                return GetComponent<Image>();
-            }
+            get { return GetComponent<Image>(); }
         }
 
         // Whether a pointer could use it now: active, enabled and interactable.
