@@ -51,11 +51,6 @@ namespace Game.Tests
             }
         }
 
-        protected static Button Btn(string name, Component parent)
-        {
-            return Ui<Image>(name, parent).gameObject.AddComponent<Button>();
-        }
-
         protected static SpriteRenderer SR(string name, Component parent = null)
         {
             GameObject go = new GameObject(name);

@@ -36,8 +36,8 @@ namespace Game.Tests
             character.runtimeAnimatorController = new RuntimeAnimatorController("hub", clips);
             helpPanel = Ui<Image>("Help").gameObject;
             helpPanel.SetActive(false);
-            Button hint = Ui<Button>("HintButton");
-            explore = Make<exploreStart>("Manager", "characters", new[] { character }, "settingsButton", Ui<Button>("SettingsButton"),
+            Button hint = Btn("HintButton");
+            explore = Make<exploreStart>("Manager", "characters", new[] { character }, "settingsButton", Btn("SettingsButton"),
                 "hintButton", hint, "helpPanel", helpPanel, "settingPre", SettingPre(out settingsPanel),
                 "floorText", Ui<TextMeshProUGUI>("Floor"), "backgroundParent", background);
             hint.gameObject.SetActive(false);

@@ -279,21 +279,22 @@ namespace Game.Tests
             Assert.Equal("level1-2", SceneManager.GetActiveScene().name);
         }
 
-        // Leaving a location scene records <prefix><digits>map / <rest>; other names record nothing.
+        // Leaving a location scene records <prefix><digits>map / <rest>; other names record nothing,
+        // not even the key a wrong split of the name would give.
         [Theory]
-        [InlineData("level10-12qlib", "MapVisited_level10-12map_qlib")]
-        [InlineData("scene3-2", null)]
-        [InlineData("level1-cafe", null)]
-        [InlineData("cafe", null)]
-        public void LeavingALocationSceneMarksItVisited(string scene, string key)
+        [InlineData("level10-12qlib", "MapVisited_level10-12map_qlib", true)]
+        [InlineData("scene3-2", "MapVisited_scene3-2map_", false)]
+        [InlineData("level1-cafe", "MapVisited_level1-map_cafe", false)]
+        [InlineData("cafe", "MapVisited_map_cafe", false)]
+        public void LeavingALocationSceneMarksItVisited(string scene, string key, bool recorded)
         {
             Go(scene);
             Add<MapSubSceneComplete>("Complete");
             Host.Frames(1);
             Go("level1-2map");
 
-            if (key != null) Assert.Equal(1, PlayerPrefs.GetInt(key, 0));
-            else Assert.False(File.Exists(PlayerPrefs.FilePath));
+            Assert.Equal(recorded, PlayerPrefs.HasKey(key));
+            if (recorded) Assert.Equal(1, PlayerPrefs.GetInt(key));
         }
 
         [Fact]

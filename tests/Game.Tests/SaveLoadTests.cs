@@ -22,13 +22,6 @@ namespace Game.Tests
         // A player's click: only an active, interactable button takes it.
         internal static void Click(Button button) => Assert.True(button.ClickInternal());
 
-        internal static T Ui<T>(Transform parent, string name) where T : Component
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform), typeof(T));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>();
-        }
-
         private static string Row(int index, string name, string text)
         {
             string[] cells = new string[24];
@@ -46,38 +39,38 @@ namespace Game.Tests
         private static void BuildStory()
         {
             new GameObject("bgm").AddComponent<AudioSource>();
-            Transform canvas = new GameObject("Canvas", typeof(RectTransform)).transform;
-            Transform bar = Ui<RectTransform>(canvas, "setting bar");
+            Transform canvas = Ui<RectTransform>("Canvas");
+            Transform bar = Ui<RectTransform>("setting bar", canvas);
             foreach (string b in new[] { "savebutton", "loadbutton", "skipbutton", "autobutton", "settingsbutton", "historybutton" })
-                Ui<Button>(bar, b);
-            Ui<TextMeshProUGUI>(canvas, "dialogText");
-            Ui<TextMeshProUGUI>(canvas, "charName");
-            Ui<Image>(canvas, "FadeImage");
+                Ui<Button>(b, bar);
+            Ui<TextMeshProUGUI>("dialogText", canvas);
+            Ui<TextMeshProUGUI>("charName", canvas);
+            Ui<Image>("FadeImage", canvas);
 
-            Transform panel = Ui<RectTransform>(canvas, "save Panel");
-            Ui<TextMeshProUGUI>(panel, "slText");
-            Ui<TextMeshProUGUI>(panel, "pageText");
+            Transform panel = Ui<RectTransform>("save Panel", canvas);
+            Ui<TextMeshProUGUI>("slText", panel);
+            Ui<TextMeshProUGUI>("pageText", panel);
             foreach (string b in new[] { "autoSaveLoadButton", "closebutton", "next", "previous" })
-                Ui<Button>(panel, b);
-            Transform slots = Ui<RectTransform>(panel, "Image");
+                Ui<Button>(b, panel);
+            Transform slots = Ui<RectTransform>("Image", panel);
             for (int i = 1; i <= 5; i++)
             {
-                Ui<Button>(slots, "slot" + i);
-                Ui<Button>(slots, "slot" + i + "lo");
-                Ui<TextMeshProUGUI>(slots, "Text" + i);
-                Ui<RectTransform>(slots, "mark" + i);
+                Ui<Button>("slot" + i, slots);
+                Ui<Button>("slot" + i + "lo", slots);
+                Ui<TextMeshProUGUI>("Text" + i, slots);
+                Ui<RectTransform>("mark" + i, slots);
             }
-            Transform confirm = Ui<RectTransform>(panel, "confirmPanel");
-            Ui<TextMeshProUGUI>(confirm, "confirmtext");
-            Ui<TextMeshProUGUI>(Ui<Button>(confirm, "confirmButton").transform, "Text");
-            Ui<TextMeshProUGUI>(Ui<Button>(confirm, "cancelButton").transform, "Text");
-            Transform preview = Ui<RectTransform>(panel, "SavePreview");
-            Ui<RawImage>(preview, "Image");
+            Transform confirm = Ui<RectTransform>("confirmPanel", panel);
+            Ui<TextMeshProUGUI>("confirmtext", confirm);
+            Btn("confirmButton", confirm);
+            Btn("cancelButton", confirm);
+            Transform preview = Ui<RectTransform>("SavePreview", panel);
+            Ui<RawImage>("Image", preview);
             foreach (string t in new[] { "PreviewTime", "PreviewChapter", "PreviewSpeaker" })
-                Ui<TextMeshProUGUI>(preview, t);
+                Ui<TextMeshProUGUI>(t, preview);
 
-            DialogueHistory history = Ui<DialogueHistory>(canvas, "history");
-            history.historyPanel = Ui<RectTransform>(canvas, "historyPanel").gameObject;
+            DialogueHistory history = Ui<DialogueHistory>("history", canvas);
+            history.historyPanel = Ui<RectTransform>("historyPanel", canvas).gameObject;
             GameObject go = new GameObject("dialogManager");
             go.SetActive(false);
             dialogManager dialog = go.AddComponent<dialogManager>();

@@ -18,19 +18,9 @@ namespace Game.Tests
         private AudioMixer mixer;
         private Button closeButton;
 
-        private static T Ui<T>(Transform parent, string name) where T : Component => SaveLoadTests.Ui<T>(parent, name);
-
-        // A toggle-style button: its Image shows by opacity which choice is on.
-        private static Button Btn(Transform parent, string name)
-        {
-            Button b = Ui<Image>(parent, name).gameObject.AddComponent<Button>();
-            Ui<TextMeshProUGUI>(b.transform, "Text");
-            return b;
-        }
-
         private static Slider Bar(Transform parent, string name, float max = 1f)
         {
-            Slider s = Ui<Slider>(parent, name);
+            Slider s = Ui<Slider>(name, parent);
             s.maxValue = max;
             return s;
         }
@@ -41,23 +31,23 @@ namespace Game.Tests
             GameObject root = new GameObject("Setting");
             root.SetActive(false);
             SettingsManager s = root.AddComponent<SettingsManager>();
-            Transform p = Ui<RectTransform>(Ui<RectTransform>(root.transform, "Canvas"), "Panel");
+            Transform p = Ui<RectTransform>("Panel", Ui<RectTransform>("Canvas", s));
             s.settingPanel = p.gameObject;
-            s.languageDropdown = Ui<TMP_Dropdown>(p, "language");
+            s.languageDropdown = Ui<TMP_Dropdown>("language", p);
             s.languageDropdown.AddOptions(new List<string> { "简体中文", "繁體中文", "English", "日本語" });
-            s.resolutionDropdown = Ui<TMP_Dropdown>(p, "resolution");
+            s.resolutionDropdown = Ui<TMP_Dropdown>("resolution", p);
             foreach (string volume in new[] { "master", "bgm", "muni", "se" })
                 Host.Set(s, volume + "VolumeSlider", Bar(p, volume, 2f));
             s.audioMixer = mixer = new AudioMixer("Mixer");
             s.moveSpeedSlider = Bar(p, "moveSpeed");
-            s.moveSpeedValueText = Ui<TextMeshProUGUI>(p, "moveSpeedText");
+            s.moveSpeedValueText = Ui<TextMeshProUGUI>("moveSpeedText", p);
             s.autoPlayIntervalSlider = Bar(p, "autoPlay");
             foreach (string button in new[] { "skipAllOnButton", "skipAllOffButton", "voiceInterruptOnButton", "voiceInterruptOffButton",
                 "streamModeButton", "normalModeButton", "dynamicCGOnButton", "dynamicCGOffButton", "effectOnButton", "effectOffButton",
                 "pickUpKeyButton", "attackKeyButton", "openDoorKeyButton", "touchKeyButton", "backToTitleButton", "quitGameButton" })
-                Host.Set(s, button, Btn(p, button));
-            Btn(p, "ResetButton");
-            closeButton = Btn(p, "close");
+                Host.Set(s, button, Btn(button, p));
+            Btn("ResetButton", p);
+            closeButton = Btn("close", p);
             closeButton.onClick.AddListener(s.ClosesettingPanel);
             root.SetActive(true);
             Host.Frames(1);
@@ -304,8 +294,8 @@ namespace Game.Tests
         private (Button, GameObject) SettingsButton(bool viaPrefab)
         {
             Transform pre = new GameObject("Setting", typeof(RectTransform)).transform;
-            GameObject settingPanel = Ui<Image>(Ui<RectTransform>(pre, "Canvas"), "Panel").gameObject;
-            Ui<Image>(settingPanel.transform.parent, "Other");
+            GameObject settingPanel = Ui<Image>("Panel", Ui<RectTransform>("Canvas", pre)).gameObject;
+            Ui<Image>("Other", settingPanel.transform.parent);
             settingPanel.transform.parent.gameObject.SetActive(false);
             GameObject go = new GameObject("SettingsButton", typeof(RectTransform));
             go.SetActive(false);

@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -54,6 +56,14 @@ namespace Game.Tests
             GameObject go = new GameObject(name, typeof(RectTransform));
             if (parent != null) go.transform.SetParent(parent.transform, false);
             return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        // A button: its Image, and its label in a "Text" child.
+        protected static Button Btn(string name, Component parent = null)
+        {
+            Button b = Ui<Image>(name, parent).gameObject.AddComponent<Button>();
+            Ui<TextMeshProUGUI>("Text", b);
+            return b;
         }
 
         // The settings object carried over from the title scene (inactive, as its own setup is the

@@ -38,27 +38,11 @@ namespace Game.Tests
             {
                 Type t = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType;
                 if (!fill || !typeof(UIBehaviour).IsAssignableFrom(t)) continue;
-                GameObject ui = new GameObject(f.Name, typeof(RectTransform));
-                ui.transform.SetParent(go.transform, false);
-                f.SetValue(c, t == typeof(Button) ? Btn(ui) : ui.AddComponent(t));
+                f.SetValue(c, t == typeof(Button) ? Btn(f.Name, c) : Ui<RectTransform>(f.Name, c).gameObject.AddComponent(t));
             }
             for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
             go.SetActive(true);
             return c;
-        }
-
-        protected static T Ui<T>(string name, Transform parent = null) where T : Component
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent, false);
-            return typeof(T) == typeof(Button) ? (T)(Component)Btn(go) : go.AddComponent<T>();
-        }
-
-        private static Button Btn(GameObject go)
-        {
-            go.AddComponent<Image>();
-            Ui<TextMeshProUGUI>("Text", go.transform);
-            return go.AddComponent<Button>();
         }
 
         // The setting prefab's instance: its panel at Canvas/Panel.
@@ -151,7 +135,7 @@ namespace Game.Tests
         {
             Host.Reset("startYLif");
             PlayerPrefs.SetInt("YLIF_Cleared", 1);
-            Button button = Ui<Button>("SwitchButton");
+            Button button = Btn("SwitchButton");
             Make<MenuSwitcher>("Switcher", "switchButton", button);
             Host.Frames(1);
             Assert.True(button.gameObject.activeSelf);
@@ -161,7 +145,7 @@ namespace Game.Tests
 
             Assert.Equal("endYLif", Scene);
             Assert.Equal("endYLif", PlayerPrefs.GetString("YLIF_LastMenu", ""));
-            button = Ui<Button>("SwitchButton");
+            button = Btn("SwitchButton");
             Make<MenuSwitcher>("Switcher", "switchButton", button);
             Host.Frames(1);
             button.onClick.Invoke();
@@ -173,7 +157,7 @@ namespace Game.Tests
         public void MenuSwitcherStaysHiddenBeforeTheRouteIsCleared()
         {
             Host.Reset("startYLif");
-            Button button = Ui<Button>("SwitchButton");
+            Button button = Btn("SwitchButton");
             MenuSwitcher switcher = Make<MenuSwitcher>("Switcher", "switchButton", button);
             Host.Frames(1);
 
@@ -270,10 +254,10 @@ namespace Game.Tests
                 "{\"entries\":[{\"chapter\":\"scene2-1\",\"lines\":[3]}]}");
             Dialog();
             Transform root = new GameObject("Chapters").transform;
-            Button read = Ui<Button>("scene2-1", root), unread = Ui<Button>("scene3-1", root);
+            Button read = Btn("scene2-1", root), unread = Btn("scene3-1", root);
             GameObject panel = Ui<Image>("ConfirmPanel").gameObject;
             TMP_Text text = Ui<TextMeshProUGUI>("ConfirmText", panel.transform);
-            Button yes = Ui<Button>("Yes", panel.transform), no = Ui<Button>("No", panel.transform);
+            Button yes = Btn("Yes", panel.transform), no = Btn("No", panel.transform);
             Make<ChapterJump>("ChapterJump", "confirmPanel", panel, "confirmText", text, "yesButton", yes, "noButton", no, "scanRoot", root);
             Assert.False(panel.activeSelf);
 
@@ -314,9 +298,9 @@ namespace Game.Tests
             var locked = new CGGalleryManager.CGGroup();
             locked.variants.Add(new CGGalleryManager.CGVariant { bgKey = "z", sprite = Cg("cg_z") });
             grid = Ui<Image>("Grid").transform;
-            preview = Ui<Button>("Preview");
+            preview = Btn("Preview");
             gallery = Make<CGGalleryManager>("Gallery", "cgGrid", grid, "cgItemPrefab", tile,
-                "prevPageButton", Ui<Button>("Prev"), "nextPageButton", Ui<Button>("Next"),
+                "prevPageButton", Btn("Prev"), "nextPageButton", Btn("Next"),
                 "pageText", Ui<TextMeshProUGUI>("Page"), "previewPanel", preview,
                 "cgCovers", covers, "cgGroups", new List<CGGalleryManager.CGGroup> { group, locked });
             Host.Set(gallery, "galleryPanel", gallery.gameObject);
