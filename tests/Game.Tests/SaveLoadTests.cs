@@ -19,9 +19,6 @@ namespace Game.Tests
 
         private static string Data => Application.persistentDataPath;
 
-        // A player's click: only an active, interactable button takes it.
-        internal static void Click(Button button) => Assert.True(button.ClickInternal());
-
         private static string Row(int index, string name, string text)
         {
             string[] cells = new string[24];

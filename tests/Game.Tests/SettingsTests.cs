@@ -161,20 +161,20 @@ namespace Game.Tests
             Sprite cg = bg.sprite;
             Assert.Equal("bg148", cg.name);
 
-            SaveLoadTests.Click(settings.skipAllOnButton);
-            SaveLoadTests.Click(settings.voiceInterruptOnButton);
+            Click(settings.skipAllOnButton);
+            Click(settings.voiceInterruptOnButton);
             Assert.True(Get<bool>(dialog, "skipAll"));
             Assert.True(Get<bool>(dialog, "interruptImmediate"));
             Assert.False(settings.skipAllOnButton.interactable);
             Assert.Equal(0f, settings.skipAllOffButton.image.color.a);
 
-            SaveLoadTests.Click(settings.streamModeButton);
+            Click(settings.streamModeButton);
             Assert.NotEqual(cg, bg.sprite);
-            SaveLoadTests.Click(settings.normalModeButton);
+            Click(settings.normalModeButton);
             Assert.Equal(cg, bg.sprite);
-            SaveLoadTests.Click(settings.dynamicCGOffButton);
+            Click(settings.dynamicCGOffButton);
             settings.autoPlayIntervalSlider.value = 0.8f;
-            SaveLoadTests.Click(closeButton);
+            Click(closeButton);
 
             Restart();
             Assert.Equal((1, 1, 0, 0, 0.8f), (PlayerPrefs.GetInt("SkipAll"), PlayerPrefs.GetInt("VoiceInterrupt"),
@@ -198,7 +198,7 @@ namespace Game.Tests
 
             Assert.Equal("1.6x", settings.moveSpeedValueText.text);
             Assert.Equal((4f, 4f, 4f), (explore.backgroundMoveSpeed, battle.backgroundMoveSpeed, hub.backgroundMoveSpeed));
-            SaveLoadTests.Click(closeButton);
+            Click(closeButton);
             Restart();
             Assert.Equal(1.6f, Build().moveSpeedSlider.value);
         }
@@ -209,12 +209,12 @@ namespace Game.Tests
             Build();
             Component[] controllers = { Add<exploreManager>("explore"), Add<BattleManager>("battle"), Add<exploreStart>("hub"), Add<Doordect>("door") };
 
-            SaveLoadTests.Click(settings.effectOffButton);
+            Click(settings.effectOffButton);
             Assert.Equal(1, PlayerPrefs.GetInt("KeybindMode"));
             Assert.All(controllers, c => Assert.Equal(KeyCode.LeftArrow, Get<KeyCode>(c, "leftKey")));
             Assert.False(settings.effectOffButton.interactable);
 
-            SaveLoadTests.Click(settings.effectOnButton);
+            Click(settings.effectOnButton);
             Assert.All(controllers, c => Assert.Equal(KeyCode.A, Get<KeyCode>(c, "leftKey")));
         }
 
@@ -225,7 +225,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "LMB", "RMB", "F", "C" }, new[] { Label(settings.pickUpKeyButton), Label(settings.attackKeyButton), Label(settings.openDoorKeyButton), Label(settings.touchKeyButton) });
             Assert.Equal(KeyCode.F, settings.GetKey("OpenDoor"));
 
-            SaveLoadTests.Click(settings.attackKeyButton);
+            Click(settings.attackKeyButton);
             Assert.Equal("_", Label(settings.attackKeyButton));
             Host.Frames(1);
             Host.Click(KeyCode.Space);
@@ -246,16 +246,16 @@ namespace Game.Tests
             Build();
             GameObject stageObject = new GameObject("StageObject");
 
-            SaveLoadTests.Click(GameObject.Find("ResetButton").GetComponent<Button>());
+            Click(GameObject.Find("ResetButton").GetComponent<Button>());
             Host.Frames(1);
             Assert.True(stageObject == null);
             Assert.Equal("scene1-1", SceneManager.GetActiveScene().name);
 
-            SaveLoadTests.Click(settings.backToTitleButton);
+            Click(settings.backToTitleButton);
             Host.Frames(1);
             Assert.Equal("startYLif", SceneManager.GetActiveScene().name);
             GameObject titleObject = new GameObject("TitleObject");
-            SaveLoadTests.Click(settings.backToTitleButton);
+            Click(settings.backToTitleButton);
             Host.Frames(1);
             Assert.True(titleObject != null);
             Assert.True(settings != null);
@@ -266,12 +266,12 @@ namespace Game.Tests
         {
             Build();
             PlayerPrefs.SetInt("SkipAll", 1);
-            SaveLoadTests.Click(settings.quitGameButton);
+            Click(settings.quitGameButton);
             Assert.True(Application.quitCalled);
             Assert.Contains("SkipAll", File.ReadAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json")));
 
             PlayerPrefs.SetInt("VoiceInterrupt", 1);
-            SaveLoadTests.Click(closeButton);
+            Click(closeButton);
             Assert.False(settings.settingPanel.activeSelf);
             Restart();
             Assert.Equal(1, PlayerPrefs.GetInt("VoiceInterrupt"));
@@ -315,7 +315,7 @@ namespace Game.Tests
             (Button button, GameObject panel) = SettingsButton(viaPrefab);
             Assert.False(panel.activeInHierarchy);
 
-            SaveLoadTests.Click(button);
+            Click(button);
             Assert.True(panel.activeInHierarchy);
             Assert.Equal(1, panel.transform.GetSiblingIndex());
             Host.Click(KeyCode.Escape);
@@ -331,7 +331,7 @@ namespace Game.Tests
             button.gameObject.SetActive(false);
             button.gameObject.SetActive(true);
 
-            SaveLoadTests.Click(button);
+            Click(button);
             Assert.True(panel.activeInHierarchy);
         }
     }

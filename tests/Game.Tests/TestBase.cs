@@ -58,6 +58,9 @@ namespace Game.Tests
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
+        // A player's click: only an active, interactable button takes it.
+        protected static void Click(Button button) => Assert.True(button.ClickInternal());
+
         // A button: its Image, and its label in a "Text" child.
         protected static Button Btn(string name, Component parent = null)
         {
