@@ -96,6 +96,7 @@ public class DustParticleManager : MonoBehaviour
 
     void Update()
     {
+        if (particles == null) return; // 没有贴图时 Start 未生成粒子
         for (int i = 0; i < particleCount; i++)
         {
             if (particles[i] == null) continue;
@@ -111,7 +112,6 @@ public class DustParticleManager : MonoBehaviour
             Vector3 noiseMove = new Vector3(noiseX, noiseY, 0) * noiseStrength * Time.deltaTime;
 
             tr.localPosition += (driftMove * individualSpeedMult[i]) + noiseMove;
-            tr.position += (driftMove * individualSpeedMult[i]) + noiseMove;
 
             // 循环
             Vector3 lp = tr.localPosition;

@@ -69,11 +69,10 @@ namespace Game.Tests
                 Assert.InRange(mote.sortingOrder, (int)(depth * 50f) - 1, (int)(depth * 50f) + 1);
             }
 
-            // Each frame a mote drifts driftSpeed * dt times its own 0.8 to 1.2 share, in local and
-            // in world space, so twice under an unmoved parent.
+            // Each frame a mote drifts driftSpeed * dt times its own 0.8 to 1.2 share, once.
             motes[1].transform.localPosition = Vector3.zero;
             Host.Frames(1);
-            Assert.InRange(motes[1].transform.localPosition.x, 2f * 0.8f * 6f / 60f, 2f * 1.2f * 6f / 60f);
+            Assert.InRange(motes[1].transform.localPosition.x, 0.8f * 6f / 60f, 1.2f * 6f / 60f);
 
             Transform edge = motes[0].transform;
             edge.localPosition = new Vector3(24.99f, 3f, 0f);
