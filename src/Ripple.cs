@@ -23,6 +23,8 @@ public class Ripple : MonoBehaviour
 
     void Awake()
     {
+        // 静态池跨场景保留，上个场景的实例已随场景销毁：清空后重新预热
+        if (pool.Count > 0 && pool.Peek() == null) pool.Clear();
         if (pool.Count == 0)
         {
             int count = prewarm;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -299,17 +300,24 @@ namespace Game.Tests
             Assert.Equal(new Vector3(2f, 3f, 0f), stage.transform.localPosition);
         }
 
-        [Fact]
-        public void RippleSpawnsFromThePoolGrowsFadesAndGoesBack()
+        // A scene's effects object holding a ripple template that prewarms 4.
+        private static Ripple RippleTemplate(out GameObject effects)
         {
-            GameObject effects = new GameObject("Effects");
+            effects = new GameObject("Effects");
             GameObject template = Child(effects.transform, "Ripple", typeof(SpriteRenderer));
             template.SetActive(false);
             Ripple ripple = template.AddComponent<Ripple>();
-            Get<Queue<Ripple>>(ripple, "pool").Clear();
             Host.Set(ripple, "sr", template.GetComponent<SpriteRenderer>());
             Host.Set(ripple, "prewarm", 4);
-            template.SetActive(true);
+            return ripple;
+        }
+
+        [Fact]
+        public void RippleSpawnsFromThePoolGrowsFadesAndGoesBack()
+        {
+            Ripple ripple = RippleTemplate(out GameObject effects);
+            Get<Queue<Ripple>>(ripple, "pool").Clear();
+            ripple.gameObject.SetActive(true);
 
             Queue<Ripple> pool = Get<Queue<Ripple>>(ripple, "pool");
             Assert.Equal(4, pool.Count);
@@ -328,6 +336,14 @@ namespace Game.Tests
             Host.Frames(1, 0.2f);
             Assert.False(shown.gameObject.activeSelf);
             Assert.Contains(shown, pool);
+
+            // The next scene's template prewarms anew, so its ripples show.
+            SceneManager.LoadScene("Next");
+            Host.Frames(1);
+            RippleTemplate(out _).gameObject.SetActive(true);
+            shown = pool.Peek();
+            Ripple.Spawn(Vector3.zero);
+            Assert.True(shown && shown.gameObject.activeSelf);
             Assert.Empty(Host.Exceptions);
         }
     }
