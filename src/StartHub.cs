@@ -32,6 +32,7 @@ public class StartHub : MonoBehaviour
      public float fadeDuration = 1f;
    private exploreStart exploreManagerRef;
    private SaveLoadManager saveLoad;
+   private Coroutine fadeRoutine; // 进入淡出只开一次
    public Image fadeImage;               // 黑色全屏遮罩 Image（UI）
 
     void Start()
@@ -55,7 +56,8 @@ public class StartHub : MonoBehaviour
     {
         // 提示条件
         var KeyCode1 = SettingsManager.instance != null ? SettingsManager.instance.GetKey("OpenDoor") : KeyCode.F;
-        // F and left mouse are used for the key checks only when no SettingsManager exists.
+        // F and left mouse are used for the key checks only when no SettingsManager exists; the
+        // prompt then keeps the text it has.
         var KeyCode2 = SettingsManager.instance != null ? SettingsManager.instance.GetKey("PickUp") : KeyCode.Mouse0;
 
         // Only one interactable is tracked at a time. The last trigger entered replaces the
@@ -66,7 +68,8 @@ public class StartHub : MonoBehaviour
             if (currentItemTag == "phone")
             {
                 interactionText.gameObject.SetActive(true);
-                interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_world"), SettingsManager.instance.GetKey("PickUp"));
+                if (SettingsManager.instance != null)
+                    interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_world"), SettingsManager.instance.GetKey("PickUp"));
 
                 // 按下读取档案
                 if (Input.GetKeyDown(KeyCode2))
@@ -80,7 +83,8 @@ public class StartHub : MonoBehaviour
            else if (currentItemTag == "setting")
             {
                 interactionText.gameObject.SetActive(true);
-                interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_worldsetting"), SettingsManager.instance.GetKey("PickUp"));
+                if (SettingsManager.instance != null)
+                    interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_worldsetting"), SettingsManager.instance.GetKey("PickUp"));
 
                 // 按下打开设置
                 if (Input.GetKeyDown(KeyCode2))
@@ -91,18 +95,20 @@ public class StartHub : MonoBehaviour
             else if (currentItemTag == "start")
             {
                 interactionText.gameObject.SetActive(true);
-                interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter_world"), SettingsManager.instance.GetKey("OpenDoor"));
+                if (SettingsManager.instance != null)
+                    interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter_world"), SettingsManager.instance.GetKey("OpenDoor"));
 
                 // 按下进入
-                if (Input.GetKeyDown(KeyCode1))
+                if (Input.GetKeyDown(KeyCode1) && fadeRoutine == null)
                 {
-                    StartCoroutine(FadeAndLoad());
+                    fadeRoutine = StartCoroutine(FadeAndLoad());
                 }
             }
             else if (currentItemTag == "exitdoor")
             {
                 interactionText.gameObject.SetActive(true);
-                interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.exit_world"), SettingsManager.instance.GetKey("OpenDoor"));
+                if (SettingsManager.instance != null)
+                    interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.exit_world"), SettingsManager.instance.GetKey("OpenDoor"));
 
                 // 按下退出
                 if (Input.GetKeyDown(KeyCode1))

@@ -16,9 +16,9 @@ namespace Game.Tests
 
         // The walkable title hub: the player (StartHub, body, box) at the origin, the scrolling
         // background with a zone or wall at the given x, exploreStart, the settings and save prefabs.
-        private void BuildHub(string tag, float x)
+        private void BuildHub(string tag, float x, bool settings = true)
         {
-            Settings();
+            if (settings) Settings();
             savePanel = SavePanel(out _);
             background = new GameObject("Background").transform;
             GameObject zone = new GameObject(tag, typeof(BoxCollider2D)) { tag = tag };
@@ -86,6 +86,21 @@ namespace Game.Tests
             Assert.Equal(tag == "setting", settingsPanel.activeSelf);
             Assert.Equal(tag == "start" ? "Scene1-1" : "TestScene", Scene);
             Assert.Equal(tag == "exitdoor", Application.quitCalled);
+            Assert.Empty(Host.Exceptions);
+        }
+
+        [Theory]
+        [InlineData("start", KeyCode.F)]
+        [InlineData("phone", KeyCode.Mouse0)]
+        public void WithoutSettingsTheDefaultKeysRunTheZonesAction(string tag, KeyCode key)
+        {
+            BuildHub(tag, 0f, false);
+            Host.Frames(1);
+            Host.Click(key);
+            Host.Frames(70);
+
+            Assert.Equal(tag == "phone", savePanel.activeSelf);
+            Assert.Equal(tag == "start" ? "Scene1-1" : "TestScene", Scene);
             Assert.Empty(Host.Exceptions);
         }
 
