@@ -167,9 +167,10 @@ public class StartHubMenu : MonoBehaviour
         img.raycastTarget = true; // 淡入过程/黑屏时挡点击，防连点
 
         float t = 0f;
-        float duration = 0.6f;
+        float duration = fadeDuration;
         Color c = img.color;
-        // The start is 0 after the clearing above, so this fades from 0 to the target over 0.6 s.
+        // The start is 0 after the clearing above, so this fades from 0 to the target over
+        // fadeDuration (0.6 s by default).
         float startA = c.a;
 
         while (t < duration)
@@ -183,7 +184,8 @@ public class StartHubMenu : MonoBehaviour
         c.a = alpha;
         img.color = c;
 
-        // The screen holds dark for 1.7 s, so about 2.3 s pass from the click to the scene load.
+        // The screen holds dark for 1.7 s, so with the default fade about 2.3 s pass from the click
+        // to the scene load.
         yield return new WaitForSeconds(1.7f);
     }
     
