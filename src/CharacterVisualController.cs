@@ -14,12 +14,14 @@ public class CharacterVisualController : MonoBehaviour
     public float shadowSmooth = 8f;
 
     SpriteRenderer[] renderers;
+    Color[] baseColors; // 调色前的原色，ApplyColor 每次从它算起，不会叠加
     Vector3 shadowBaseScale;
 
     void Awake()
     {
         // Collected once, including inactive renderers. Renderers added later are not tinted.
         renderers = GetComponentsInChildren<SpriteRenderer>(true);
+        baseColors = System.Array.ConvertAll(renderers, r => r.color);
 
         if (shadow != null)
         {
@@ -37,16 +39,17 @@ public class CharacterVisualController : MonoBehaviour
     {
         if (renderers == null) return;
 
-        foreach (var sr in renderers)
+        for (int i = 0; i < renderers.Length; i++)
         {
+            var sr = renderers[i];
             if (sr == null) continue;
 
             Color c = sr.color; // 保留 alpha
 
             // 色偏
-            c.r *= tintColor.r;
-            c.g *= tintColor.g;
-            c.b *= tintColor.b;
+            c.r = baseColors[i].r * tintColor.r;
+            c.g = baseColors[i].g * tintColor.g;
+            c.b = baseColors[i].b * tintColor.b;
 
             // 降饱和 + 提亮
             float h, s, v;

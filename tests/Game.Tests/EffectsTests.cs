@@ -213,11 +213,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CharacterSpritesAreTintedAndGradedWithAlphaKept()
+        public void CharacterSpritesAreTintedAndGradedOnceWithAlphaKept()
         {
             GameObject hero = new GameObject("Hero");
             SpriteRenderer body = SpriteChild(hero.transform, "Body", new Color(0.8f, 0.4f, 0.2f, 0.5f));
-            hero.AddComponent<CharacterVisualController>();
+            hero.AddComponent<CharacterVisualController>().ApplyColor();
 
             Color.RGBToHSV(new Color(0.8f * 1.04f, 0.4f * 1.02f, 0.2f * 0.98f), out float h0, out float s0, out float v0);
             Color.RGBToHSV(body.color, out float h, out float s, out float v);
