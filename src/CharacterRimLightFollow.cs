@@ -34,6 +34,12 @@ public class CharacterRimLightFollow : MonoBehaviour
         foreach (var sr in renderers)
         {
             if (sr.sprite == null) continue;
+            // 上次 Generate 挂在骨骼下的描边：删掉，不给描边再加描边
+            if (sr.gameObject.name.EndsWith("_Rim"))
+            {
+                Destroy(sr.gameObject);
+                continue;
+            }
 
             // 生成一个影子子物体
             GameObject child = new GameObject(sr.gameObject.name + "_Rim");

@@ -39,6 +39,7 @@ public class StarManager : MonoBehaviour
     private float[] prevT;
     private Vector3[] initialLocalPositions;
     private float[] depthArr;
+    private Coroutine pulseRoutine;
 
     private void GenerateStars()
     {
@@ -100,8 +101,7 @@ public class StarManager : MonoBehaviour
             Color c = Color.white;
             // 近的星星更亮
             float depthAlpha = Mathf.Lerp(0.4f, 1.0f, normalizedDepth);
-            // This alpha holds only until the first Update, which sets alpha from the twinkle
-            // value alone.
+            // Update keeps the same depth factor on its twinkle value.
             c.a = Random.Range(minAlpha, maxAlpha) * depthAlpha;
             sr.color = c;
 
@@ -146,7 +146,7 @@ public class StarManager : MonoBehaviour
 
             // 更新 alpha
             Color c = sr.color;
-            c.a = baseAlpha;
+            c.a = baseAlpha * Mathf.Lerp(0.4f, 1.0f, depth); // 近的星星更亮
             sr.color = c;
 
             // 更新 scale
@@ -167,8 +167,8 @@ public class StarManager : MonoBehaviour
     public void PulseAll(float boostAlpha = 0.25f, float decayTime = 0.35f)
     {
         if (srs == null || srs.Length == 0) return;
-        StopCoroutine("PulseRoutine");
-        StartCoroutine(PulseRoutine(boostAlpha, decayTime));
+        if (pulseRoutine != null) StopCoroutine(pulseRoutine);
+        pulseRoutine = StartCoroutine(PulseRoutine(boostAlpha, decayTime));
     }
 
     private IEnumerator PulseRoutine(float boostAlpha, float decayTime)

@@ -50,7 +50,8 @@ namespace Game.Tests
             Enter(); // net: a star flash and a pulse of the stars
             Host.Frames(1);
             Assert.True(flashSprite.enabled);
-            Assert.All(stars.GetComponentsInChildren<SpriteRenderer>(), s => Assert.True(s.color.a > 0.5f));
+            float[] depth = Get<float[]>(stars, "depthArr"); // the twinkle's 0.5 times 0.4 to 1 by depth
+            Assert.All(stars.GetComponentsInChildren<SpriteRenderer>(), (s, i) => Assert.True(s.color.a > 0.5f * Mathf.Lerp(0.4f, 1f, depth[i])));
             Host.Frames(60);
 
             Enter(); // shake

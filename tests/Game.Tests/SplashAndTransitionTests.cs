@@ -61,13 +61,15 @@ namespace Game.Tests
             Host.Frames(1);
             SpriteRenderer[] srs = stars.GetComponentsInChildren<SpriteRenderer>();
             Assert.Equal(20, srs.Length);
-            Assert.All(srs, s => Assert.Equal(0.5f, s.color.a));
+            // The twinkle's 0.5 times 0.4 to 1 by depth: nearer stars are brighter.
+            float[] depth = Get<float[]>(stars, "depthArr");
+            Assert.All(srs, (s, i) => Assert.Equal(0.5f * Mathf.Lerp(0.4f, 1f, depth[i]), s.color.a));
 
             dialog.TriggerStarPulse();
             Host.Frames(1);
-            Assert.All(srs, s => Assert.InRange(s.color.a, 0.7f, 0.75f));
+            Assert.All(srs, (s, i) => Assert.InRange(s.color.a - 0.5f * Mathf.Lerp(0.4f, 1f, depth[i]), 0.2f, 0.25f));
             Host.Frames(30);
-            Assert.All(srs, s => Assert.Equal(0.5f, s.color.a));
+            Assert.All(srs, (s, i) => Assert.Equal(0.5f * Mathf.Lerp(0.4f, 1f, depth[i]), s.color.a));
 
             Vector3 before = srs[0].transform.localPosition;
             dialog.ToggleStars(false);
