@@ -58,11 +58,10 @@ public class CharacterMovement : MonoBehaviour
                 Vector3 offset = new Vector3(0.3f, 1.3f, 0f);
 
                 // The target sits offset from the tile, but the check below uses the tile's own
-                // position.
-                targetPosition = clickedArea.transform.position + offset;
-
+                // position. A tile out of sight leaves a move in progress on its target.
                 if (CheckLineOfSight(transform.position, clickedArea.transform.position))
                 {
+                    targetPosition = clickedArea.transform.position + offset;
                     isMoving = true;
                 }
             }

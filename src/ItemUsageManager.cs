@@ -227,7 +227,7 @@ public void MoveAndRotateObject()
         // 旋转30度
         objectToMove.transform.Rotate(0f, 0f, 30f);
        }
-           hiddendoor.SetActive(true);
+           if (hiddendoor != null) hiddendoor.SetActive(true);
 }
 
 public void DestoryItem(string prefabName)
@@ -246,7 +246,8 @@ public void DestoryItem(string prefabName)
     }
 
     // ← 放在循环外面做收尾
-    if (destroyedChair && isStandingOnChair)
+    // climbCo is still set while the lift is pending, so a chair taken before the lift drops nothing.
+    if (destroyedChair && isStandingOnChair && climbCo == null)
     {
         ForceDropFromChair();     
         isStandingOnChair = false;
@@ -609,7 +610,8 @@ public void DestoryItem(string prefabName)
         {
             isNearSynthesisZone = false;
         }
-        else if (collision.gameObject.CompareTag("psdoor"))
+        // UseExplosive retags the blown door to eventdoor, so leaving it must clear the zone too.
+        else if (collision.gameObject.CompareTag("psdoor") || collision.gameObject.CompareTag("eventdoor"))
         {
             isNearExplosiveZone = false;
         }

@@ -37,6 +37,20 @@ public class ExploreItemsTests : ExploreScene
     }
 
     [Fact]
+    public void AStoolTakenBackBeforeTheLiftLeavesThePlayerOnTheFloor()
+    {
+        BuildPlayer();
+        Place("矮脚凳", "Chair", 3f);
+        Host.Frames(1);
+        Take("矮脚凳");
+        Walk(player.gameObject, 3f);
+        Host.Click(KeyCode.Alpha1);
+        use.onClick.Invoke();
+        Host.Frames(60);
+        Assert.Equal(0f, player.transform.position.y, 3);
+    }
+
+    [Fact]
     public void BothGemsLitInTheirSlotsLiftTheBlackMask()
     {
         BuildPlayer();

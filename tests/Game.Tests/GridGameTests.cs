@@ -69,6 +69,8 @@ public class GridGameTests : ExploreScene
         Host.Frames(60);
         Assert.Equal(Vector3.zero, piece.transform.position);
         ClickAt(near);
+        Host.Frames(2);
+        ClickAt(far);
         Host.Frames(60);
         Near(2.3f, 1.3f, piece, 0.1f);
         Assert.Equal("星点: 1", points.text);
