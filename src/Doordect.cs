@@ -69,6 +69,7 @@ public class Doordect : MonoBehaviour
     private bool isNearDoorWithPassword = false;
     private bool isNearEventDoor = false;
     private bool needsPasswordForStorage = false;
+    private bool storageUnlocked = false;
 
     private GameObject[] allDoors;
     private GameObject[] fakeDoors;
@@ -242,8 +243,8 @@ public class Doordect : MonoBehaviour
     {
         for (int i = 0; i < itemButtons.Length; i++)
         {
-            // Slot i answers to digit key i + 1, so slot 0 is key 1.
-            if (Input.GetKeyDown(KeyCode.Alpha1 + i))
+            // Slot i answers to digit key i + 1, so slot 0 is key 1 and slot 9 is key 0.
+            if (Input.GetKeyDown(i == 9 ? KeyCode.Alpha0 : KeyCode.Alpha1 + i))
             {
                 OnItemButtonClick(i);
             }
@@ -358,11 +359,14 @@ public class Doordect : MonoBehaviour
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.M))
+#if UNITY_EDITOR
+        // A test move for the editor only, in a scene with a puzzle.
+        if (Input.GetKeyDown(KeyCode.M) && puzzleManager != null)
         {
             List<string> testMoves = new List<string> { "D" };
             puzzleManager.ExecuteMoves(testMoves);
         }
+#endif
     }
 
     public void ApplyKeybindMap()
@@ -498,10 +502,12 @@ public class Doordect : MonoBehaviour
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter.infirmary"), SettingsManager.instance.GetKey("OpenDoor"));
                     break;
                 // The storage door stays closed until CheckPassword accepts the code. Meanwhile
-                // the password prompt in Update is shown.
+                // the password prompt in Update is shown. Once open, it stays open until the
+                // player leaves, even when RefreshInteraction replays this.
                 case "storagedoor":
-                    needsPasswordForStorage = true;
-                    caninside = false;
+                    needsPasswordForStorage = !storageUnlocked;
+                    caninside = storageUnlocked;
+                    if (storageUnlocked) interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter.storage"), SettingsManager.instance.GetKey("OpenDoor"));
                     break;
                 case "labdoor":
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter.lab"), SettingsManager.instance.GetKey("OpenDoor"));
@@ -593,9 +599,10 @@ public class Doordect : MonoBehaviour
         {
             caninside = false;
             interactionText.gameObject.SetActive(false);
-            // Leaving an inside door clears the storage prompt and any movement block set on
-            // entry.
+            // Leaving an inside door clears the storage prompt, relocks the storage door and
+            // clears any movement block set on entry.
             needsPasswordForStorage = false;
+            storageUnlocked = false;
             canMoveRight = true;
             canMoveLeft = true;
             currentItemTag = null;
@@ -948,6 +955,8 @@ public class Doordect : MonoBehaviour
 
                 itemSlots[currentSelectedIndex].sprite = null;
                 itemSlots[currentSelectedIndex].gameObject.SetActive(false);
+                Transform usefulRing = itemButtons[currentSelectedIndex].transform.Find("UsefulRingUI");
+                if (usefulRing != null) Destroy(usefulRing.gameObject);
 
                 for (int i = currentSelectedIndex; i < itemIndex - 1; i++)
                 {
@@ -1078,6 +1087,7 @@ public class Doordect : MonoBehaviour
             if (needsPasswordForStorage)
             {
                 needsPasswordForStorage = false;
+                storageUnlocked = true;
                 caninside = true;
                 interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter.storage"), SettingsManager.instance.GetKey("OpenDoor"));
             }

@@ -29,6 +29,8 @@ public class PuzzleManager : MonoBehaviour
         }
         string[] lines = textAsset.text.Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
         manualPositions = new Vector2[lines.Length];
+        // Skipped lines take no slot, so the positions keep their order; unused slots stay at the end.
+        int count = 0;
         for (int i = 0; i < lines.Length; i++)
         {
             string line = lines[i].Trim();
@@ -39,7 +41,7 @@ public class PuzzleManager : MonoBehaviour
                 string[] parts = line.Substring(start, end - start).Split(',');
                 float x = float.Parse(parts[0].Replace("f", "").Trim(), CultureInfo.InvariantCulture);
                 float y = float.Parse(parts[1].Replace("f", "").Trim(), CultureInfo.InvariantCulture);
-                manualPositions[i] = new Vector2(x, y);
+                manualPositions[count++] = new Vector2(x, y);
             }
             else
             {

@@ -4,7 +4,8 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Shows the move prompt at start and hides it at the first direction key of the current keybind
-/// mode. After that, entering item triggers shows a timed prompt.
+/// mode. After that, entering item triggers shows a timed prompt; with showPickupOnce, only until
+/// one has run its time.
 /// </summary>
 public class TpanelTutorial : MonoBehaviour
 {
@@ -69,6 +70,8 @@ public class TpanelTutorial : MonoBehaviour
             {
                 HidePanel();
                 pickupHideTimer = -1f;
+                pickupHintShown = true;
+                PlayerPrefs.SetInt("tut_pickup_hint_shown", 1);
             }
         }
     }
@@ -77,6 +80,7 @@ public class TpanelTutorial : MonoBehaviour
     {
         // Item prompts wait until the move prompt is gone so they don't replace it.
         if (!movementHintHidden) return;
+        if (showPickupOnce && pickupHintShown) return;
 
 
         string t = col.tag;

@@ -260,14 +260,17 @@ public class exploreManager : MonoBehaviour
         }
     }
 
+    private int floorTextShown;
+
     private IEnumerator ShowFloorText(string text, float duration = 2.5f)
     {
-        // Each call hides the text after its own duration, even if a later call has set a newer
-        // title.
+        // Only the latest call hides the text, after its own duration, so a newer title keeps its
+        // full display time.
+        int shown = ++floorTextShown;
         floorText.text = text; // 设置文本内容
         floorText.gameObject.SetActive(true);  // 显示楼层文本
         yield return new WaitForSeconds(duration); // 等待显示时间
-        floorText.gameObject.SetActive(false); // 隐藏楼层文本
+        if (shown == floorTextShown) floorText.gameObject.SetActive(false); // 隐藏楼层文本
     }
 
     public void ToggleHint()

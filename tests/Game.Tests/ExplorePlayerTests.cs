@@ -309,7 +309,7 @@ public class ExplorePlayerTests : ExploreScene
         Host.Click(KeyCode.LeftShift);
         Assert.Equal(-7f, background.position.y);
         Assert.Equal(manager.background2name, floorText.text);
-        Host.Frames(150);
+        Host.Frames(151);
         Assert.False(floorText.gameObject.activeSelf);
         Host.Click(KeyCode.LeftShift);
         Assert.Equal(0f, background.position.y);
