@@ -71,10 +71,14 @@ public class ReasoningPanel : MonoBehaviour
     {
         if (successMark != null)
         {
-            successMark.SetActive(true);
-            yield return new WaitForSecondsRealtime(0.2f);
-            successMark.SetActive(false);
-            yield return new WaitForSecondsRealtime(0.1f);
+            // 共显示 flashCount 次，前几次各亮、灭 flashInterval
+            for (int i = 1; i < flashCount; i++)
+            {
+                successMark.SetActive(true);
+                yield return new WaitForSecondsRealtime(flashInterval);
+                successMark.SetActive(false);
+                yield return new WaitForSecondsRealtime(flashInterval);
+            }
             successMark.SetActive(true);
             yield return new WaitForSecondsRealtime(1.5f);
         }

@@ -850,11 +850,11 @@ public class SaveLoadManager : MonoBehaviour
         // The whole screen is scaled into a 480x270 (16:9) target, and ReadPixels then copies from
         // the active render texture.
         RenderTexture rt = RenderTexture.GetTemporary(480, 270, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB);
+        // The previously active render texture is restored afterwards, so other rendering is not
+        // redirected. It is read before Blit, which makes rt the active one.
+        RenderTexture previous = RenderTexture.active;
         Graphics.Blit(screenshot, rt);
 
-        // The previously active render texture is restored afterwards, so other rendering is not
-        // redirected.
-        RenderTexture previous = RenderTexture.active;
         RenderTexture.active = rt;
 
         Texture2D thumbnail = new Texture2D(480, 270, TextureFormat.RGB24, false);

@@ -23,6 +23,7 @@ public class ScreenFlash : MonoBehaviour
 
     private Coroutine colorFlashCoroutine;
     private Coroutine spriteFlashCoroutine;
+    private Color flashRestoreColor;
 
     private Vector3 shakeBaseLocalPos;
 
@@ -68,6 +69,9 @@ public class ScreenFlash : MonoBehaviour
         if (colorFlashCoroutine != null)
         {
             StopCoroutine(colorFlashCoroutine);
+            // Back to the filter before the stopped flash, or its reddish mid-fade colour would be
+            // kept as the new restore colour.
+            colorGradingLayer.colorFilter.value = flashRestoreColor;
         }
 
         colorFlashCoroutine = StartCoroutine(FlashScreen());
@@ -80,6 +84,7 @@ public class ScreenFlash : MonoBehaviour
         Color nightColor = new Color(1f, 0.3f, 0.3f, 1f);
         // The fade returns to the current filter, so a mood set before the flash survives it.
         Color restoreColor = colorGradingLayer.colorFilter.value;
+        flashRestoreColor = restoreColor;
 
         colorGradingLayer.colorFilter.value = nightColor;
 
@@ -211,12 +216,14 @@ public class ScreenFlash : MonoBehaviour
 
     IEnumerator ClimaxRoutine()
     {
-        // This shake is not held in shakeCoroutine, so TriggerCameraShake cannot stop it. It
-        // offsets from the last stored base position.
+        // This shake replaces a running one and is held in shakeCoroutine, so TriggerCameraShake
+        // can stop it. It offsets from the last stored base position.
         StartSpriteFlash(WhiteFlashRoutine());
 
         // 抖動 0.4 秒後自動回正
-        yield return CameraShakeRoutine(0.4f, 0.01f);
+        if (shakeCoroutine != null)
+            StopCoroutine(shakeCoroutine);
+        yield return shakeCoroutine = StartCoroutine(CameraShakeRoutine(0.4f, 0.01f));
     }
 
     IEnumerator WhiteFlashRoutine()
@@ -333,8 +340,9 @@ public class ScreenFlash : MonoBehaviour
 
     IEnumerator SpriteFlashWrapper(IEnumerator routine)
     {
-        // The handle clears only when the inner routine runs to its end.
-        yield return StartCoroutine(routine);
+        // The handle clears only when the inner routine runs to its end. The routine runs nested
+        // inside this one, so stopping the handle stops it too.
+        yield return routine;
         spriteFlashCoroutine = null;
     }
 }

@@ -806,6 +806,7 @@ public class SettingsManager : MonoBehaviour
         PlayerPrefs.SetString("language", langCode);
         PlayerPrefs.SetInt("LanguageIndex", langIndex);
         PlayerPrefs.Save();
+        languageDropdown.SetValueWithoutNotify(langIndex);
     }
 
     private string FormatKeyName(string keyStr)

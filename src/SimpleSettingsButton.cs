@@ -77,7 +77,7 @@ public class SimpleSettingsButton : MonoBehaviour
             if (settingPre != null) settingPre.SetActive(true);
 
             // 激活父层 + 本体（兼容你的旧写法）
-            settingPanel.transform.parent.gameObject.SetActive(true);
+            if (settingPanel.transform.parent != null) settingPanel.transform.parent.gameObject.SetActive(true);
             settingPanel.SetActive(true);
 
             // 关键：把面板移动到父节点的最后一个子位置，确保渲染在最上面

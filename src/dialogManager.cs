@@ -95,6 +95,7 @@ public class dialogManager : MonoBehaviour
 	public Button skipButton;
 	private Coroutine skipCoroutine;
 	private bool isSkipping;
+	private bool chapterEndReached;
 	private float autotime = 1f;
 	public int dialogIndex;
 	public string[] dialogRows;
@@ -792,7 +793,8 @@ if (!string.IsNullOrEmpty(bgName))
 else
 {
     // An empty background name clears the main background too, and resets the cache so the next
-    // named background counts as changed.
+    // named background counts as changed. Its blink, talk and move loops stop with it.
+    StopBackgroundDynamics();
     if (bg != null) bg.sprite = null;
     if (bgEye != null) bgEye.sprite = null;
     if (bgEye != null) CGOverlayCropRuntime.SetSprite(bgEye, null);
@@ -1226,6 +1228,10 @@ dialogIndex = int.Parse(tags[5]);
 // in the file.
 if (row.StartsWith("@"))
 {
+    // The end row is handled once. Advances during the fade leave dialogIndex on it, and would
+    // autosave again and start another scene load.
+    if (chapterEndReached) return;
+    chapterEndReached = true;
 		Scene scene = SceneManager.GetActiveScene();
 string chapter = scene.name;
 // Chapters whose scene name starts with defeat, start or prologue end without autosaving.
@@ -1253,6 +1259,9 @@ if (row.Trim() == "&")
         ShowModeSelect(true);
     }
     ShowOptions();
+    // Skipping cannot pass a choice, so it stops here instead of showing the choice again every
+    // 0.05 s.
+    if (isSkipping) StopSkip();
     return;
 } 
 }

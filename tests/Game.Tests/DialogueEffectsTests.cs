@@ -107,6 +107,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEffectStartedAgainMidwayReplacesTheRunningOneAndEndsAtRest()
+        {
+            Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
+            GameObject go = new GameObject("ScreenFlash");
+            PostProcessVolume volume = go.AddComponent<PostProcessVolume>();
+            ScreenFlash fx = go.AddComponent<ScreenFlash>();
+            fx.volume = volume;
+            fx.flashSprite = new GameObject("flash").AddComponent<SpriteRenderer>();
+            Host.Frames(1);
+
+            fx.TriggerFlash();
+            Host.Frames(2);
+            fx.TriggerFlash();
+            Host.Frames(10);
+            Assert.Equal(Color.white, Grading(volume).colorFilter.value);
+
+            fx.StarFlash();
+            Host.Frames(12); // holding
+            fx.StarFlash();
+            Host.Frames(38); // the first would have ended by now, the second still fades out
+            Assert.True(fx.flashSprite.enabled);
+
+            fx.TriggerClimaxEffect();
+            Host.Frames(3);
+            fx.TriggerCameraShake();
+            Host.Frames(30);
+            Assert.Equal(Vector3.zero, camera.transform.localPosition);
+        }
+
+        [Fact]
         public void TheHeartPlaysItsFramesAtTheFrameTimeTheLineGives()
         {
             BuildStory(); // line 0 gives 0.2 s a frame

@@ -95,6 +95,7 @@ namespace Game.Tests
 
             Assert.Equal(code, PlayerPrefs.GetString("language"));
             Assert.Equal(index, PlayerPrefs.GetInt("LanguageIndex"));
+            Assert.Equal(index, settings.languageDropdown.value);
         }
 
         [Fact]
