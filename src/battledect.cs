@@ -180,7 +180,7 @@ public class battledect : MonoBehaviour
         {
             // Slot i maps to KeyCode "Alpha" + (i + 1), so slot 0 is Alpha1. "Alpha10" is not a
             // KeyCode and Enum.Parse throws on it, so this requires at most 9 buttons.
-            if (Input.GetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), "Alpha" + (i + 1).ToString())) && !isOnCooldown[i])
+            if (Input.GetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), "Alpha" + (i + 1).ToString())) && itemSlots[i].sprite != null && !isOnCooldown[i])
             {
                 EquipOrUseItem(i);
             }

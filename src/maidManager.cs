@@ -69,6 +69,8 @@ public class maidManager : MonoBehaviour, IDazeable
             StopCoroutine(movementCoroutine);
             movementCoroutine = null;
         }
+        // 取消 TriggerActions 排队的动作，免得覆盖躺下动画
+        CancelInvoke();
 
         PlayAnimation(lyingDownAnimationIndex); 
         rb.velocity = Vector2.zero;  
@@ -166,7 +168,7 @@ public class maidManager : MonoBehaviour, IDazeable
                 if (!HasParameter(animator, "dead") || !animator.GetBool("dead"))
                 {
                     // 如果当前方向是左，并且左边无法移动，跳过
-                    if ((direction == Vector3.left && !canMoveLeft) || (direction == Vector3.right && !canMoveRight))
+                    if ((direction.x < 0 && !canMoveLeft) || (direction.x > 0 && !canMoveRight))
                     {
                         // Breaking the foreach stops every remaining character for this frame too,
                         // while elapsed time still counts.

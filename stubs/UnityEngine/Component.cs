@@ -100,5 +100,10 @@ namespace UnityEngine
         {
             Engine.Invoke(this, methodName, time);
         }
+
+        public void CancelInvoke()
+        {
+            Engine.CancelInvoke(this);
+        }
     }
 }

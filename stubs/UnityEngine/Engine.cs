@@ -376,6 +376,11 @@ namespace UnityEngine
             invokes.Add(new InvokeTimer { target = target, method = method, due = Time.time + time });
         }
 
+        internal static void CancelInvoke(MonoBehaviour target)
+        {
+            invokes.RemoveAll(timer => ReferenceEquals(timer.target, target));
+        }
+
         private static void RunInvokes()
         {
             foreach (InvokeTimer timer in invokes.ToArray())

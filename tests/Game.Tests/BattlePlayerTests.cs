@@ -25,6 +25,9 @@ public class BattlePlayerTests : BattleScene
         Host.Click(KeyCode.Alpha1);
         slots[0].onClick.Invoke();
         Assert.Equal(80, playerHealth.currentHealth);
+        // The key of an empty slot does nothing.
+        Host.Click(KeyCode.Alpha2);
+        Assert.Empty(Host.Exceptions);
 
         Host.Frames(900);
         Assert.InRange(cooldowns[0].fillAmount, 0.45f, 0.55f);

@@ -91,6 +91,36 @@ public class EnemyTests : BattleScene
     }
 
     [Fact]
+    public void ABeatenMaidStaysDownThroughHerQueuedActions()
+    {
+        Build();
+        maidManager maids = Enemy<maidManager>("Maid", 5f);
+        Host.Frames(1);
+        maids.EnableMovement();
+        Host.Frames(130);
+        Assert.Equal("clip2", State(maids));
+        maids.GetComponent<HealthManager>().TakeDamage(100);
+        Host.Frames(100);
+        Assert.Equal("LieDown", State(maids));
+    }
+
+    [Fact]
+    public void AMaidAtADoorDoesNotWalkThroughItTowardTheFighter()
+    {
+        Build();
+        maidManager maids = Enemy<maidManager>("Maid", -5f);
+        maids.transform.position = new Vector3(-5f, 3f, 0f);
+        Box(Thing("Door", "rightdoor", maids.transform.position), 1f);
+        Transform body = maids.GetComponentInChildren<Animator>().transform;
+        Host.Frames(2);
+        maids.EnableMovement();
+        Host.Frames(120);
+        float x = body.position.x;
+        Host.Frames(80);
+        Assert.Equal(x, body.position.x);
+    }
+
+    [Fact]
     public void ABeatenMaidOfManyLiesDownForGood()
     {
         Build();
