@@ -6,11 +6,13 @@ public class BarrierHealth : MonoBehaviour
     private int currentHP;
 
     private SpriteRenderer sr;
+    private Vector3 restPosition; // 抖动前的原位
 
     void Start()
     {
         currentHP = maxHP;
         sr = GetComponentInChildren<SpriteRenderer>();
+        if (sr != null) restPosition = sr.transform.localPosition;
     }
 
     public void TakeCut(int damage)
@@ -51,7 +53,7 @@ public class BarrierHealth : MonoBehaviour
 {
     if (sr == null) yield break;
 
-    Vector3 original = sr.transform.localPosition;
+    Vector3 original = restPosition;
 
     sr.transform.localPosition = original + new Vector3(0.03f, 0f, 0f);
     yield return new WaitForSeconds(0.03f);

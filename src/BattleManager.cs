@@ -413,7 +413,7 @@ public class BattleManager : MonoBehaviour
         {
             if (character.GetCurrentAnimatorStateInfo(0).IsName(animationName))
             {
-                return;
+                continue;
             }
 
             character.Play(animationName);
@@ -587,6 +587,7 @@ public class BattleManager : MonoBehaviour
             // 生成剑并保存生成的实例
             GameObject sword = Instantiate(swordPrefab, point.position, Quaternion.identity);
             spawnedSwords.Add(sword);  // 将生成的剑保存到列表中
+            Destroy(point.gameObject); // 随机点用完即销毁
         }
 
         // 启动协程来处理延迟绘制和销毁

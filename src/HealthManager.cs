@@ -128,12 +128,13 @@ public class HealthManager : MonoBehaviour
     // 扣除血量
     public void TakeDamage(int damage)
     {
+        if (currentHealth <= 0) return; // 已倒下，不再重复处理
         currentHealth -= damage;
         currentHealth = Mathf.Max(currentHealth, 0); // 确保血量不小于0
         healthBar.value = currentHealth; // 同步血量
         UpdateHealthText();
-        // This runs on every hit at or below 60, not once: three such hits flash three times and
-        // add 3 to weapon damage; only the ear is shown just once.
+        // This runs on every hit at or below 60 while still standing, not once: three such hits
+        // flash three times and add 3 to weapon damage; only the ear is shown just once.
         if (currentHealth <= 60 & isPlayer)
         {
             screenFlash.TriggerFlash(); //屏幕闪烁

@@ -74,6 +74,16 @@ public class WolfManager : MonoBehaviour , IDazeable
             StopCoroutine(movementCoroutine);
             movementCoroutine = null;
         }
+        // 飞扑和大招的状态一并结束，免得倒地后还在飞、受击被忽略或半速播放
+        if (flyCoroutine != null)
+        {
+            StopCoroutine(flyCoroutine);
+            flyCoroutine = null;
+        }
+        isFlying = false;
+        isUltimate = false;
+        foreach (var character in characters)
+            character.speed = 1f;
 
         PlayAnimation(lyingDownAnimationIndex);
         rb.velocity = Vector2.zero;

@@ -28,6 +28,8 @@ public class WolfModeEffect : MonoBehaviour
         }
         foreach (var r in renderers)
         {
+            // 销毁 EnableWolfMode 给这个渲染器建的材质实例
+            Destroy(r.material);
             r.material = originalMaterial;            
         }
     }

@@ -875,6 +875,9 @@ public class battledect : MonoBehaviour
 
         foreach (var enemy in enemies)
         {
+            // Only enemies within radius of the player are dazed.
+            if (Vector2.Distance(transform.position, enemy.transform.position) > radius) continue;
+
             // GetComponent accepts an interface type, so any component implementing IDazeable is
             // found.
             IDazeable dazeable = enemy.GetComponent<IDazeable>();

@@ -168,6 +168,7 @@ public class fansManager : MonoBehaviour, IDazeable
             // 在这些点生成剑
             GameObject sword = Instantiate(swordPrefab, point.position, Quaternion.identity);
             swords.Add(sword);
+            Destroy(point.gameObject); // 随机点用完即销毁
         }
 
         // Lines appear 0.5 s after the swords spawn.
@@ -223,7 +224,8 @@ public class fansManager : MonoBehaviour, IDazeable
             RaycastHit2D[] hits = Physics2D.LinecastAll(start, end); // 检查线段上是否有碰撞
             foreach (RaycastHit2D hit in hits)
             {
-                if (hit.collider.CompareTag("Player"))
+                // 已倒下（canMove 为 false）时连线不再伤人
+                if (canMove && hit.collider.CompareTag("Player"))
                 {
                     Debug.Log("Player takes damage from skill.");
                     // 在这里调用角色受击逻辑
