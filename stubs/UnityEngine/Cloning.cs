@@ -23,7 +23,7 @@ namespace UnityEngine
             GameObject root = CopyTree(sourceRoot, map, created);
             foreach (KeyValuePair<Object, Object> pair in map)
             {
-                if (pair.Key is Component c && !(c is Transform)) CopyFields((Component)pair.Key, (Component)pair.Value, map);
+                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
             }
             root.name = sourceRoot.name + "(Clone)";
             root.sceneName = Engine.ActiveSceneName;

@@ -89,10 +89,9 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    FieldInfo f = field;
-                    JsonPropertyInfo property = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    property.Get = owner => ValueForWriting(f.FieldType, f.GetValue(owner));
-                    property.Set = (owner, value) => f.SetValue(owner, value);
+                    JsonPropertyInfo property = info.CreateJsonPropertyInfo(field.FieldType, field.Name);
+                    property.Get = owner => ValueForWriting(field.FieldType, field.GetValue(owner));
+                    property.Set = (owner, value) => field.SetValue(owner, value);
                     info.Properties.Add(property);
                 }
             }

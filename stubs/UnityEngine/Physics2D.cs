@@ -391,9 +391,8 @@ namespace UnityEngine
 
         private static void MoveBody(Rigidbody2D body, float dt, List<Collider2D> colliders, Dictionary<Collider2D, Rigidbody2D> bodyOf)
         {
-            int frozen = (int)body.constraints;
-            bool freezeX = (frozen & 1) != 0;
-            bool freezeY = (frozen & 2) != 0;
+            bool freezeX = (body.constraints & RigidbodyConstraints2D.FreezePositionX) != 0;
+            bool freezeY = (body.constraints & RigidbodyConstraints2D.FreezePositionY) != 0;
             Vector2 v = body.velocity;
             float vx = v.x;
             float vy = v.y - GravityInternal * body.gravityScale * dt;
