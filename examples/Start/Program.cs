@@ -11,9 +11,9 @@ public static class Program
     public static int Main(string[] args)
     {
         string choice = args.Length > 0 ? args[0] : "new";
-        string dataPath = args.Length > 1 ? args[1]
+        string persistentDataPath = args.Length > 1 ? args[1]
             : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStart");
-        Host.Reset("START", dataPath);
+        Host.Reset("START", persistentDataPath);
         Console.WriteLine("persistentDataPath: " + Application.persistentDataPath);
 
         GameObject saveManager = Host.RegisterPrefab("Prefabs/SaveLoadManager", new GameObject("SaveLoadManager"));
