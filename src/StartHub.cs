@@ -55,10 +55,10 @@ public class StartHub : MonoBehaviour
     void Update()
     {
         // 提示条件
-        var KeyCode1 = SettingsManager.instance != null ? SettingsManager.instance.GetKey("OpenDoor") : KeyCode.F;
+        var openDoorKey = SettingsManager.instance != null ? SettingsManager.instance.GetKey("OpenDoor") : KeyCode.F;
         // F and left mouse are used for the key checks only when no SettingsManager exists; the
         // prompt then keeps the text it has.
-        var KeyCode2 = SettingsManager.instance != null ? SettingsManager.instance.GetKey("PickUp") : KeyCode.Mouse0;
+        var pickUpKey = SettingsManager.instance != null ? SettingsManager.instance.GetKey("PickUp") : KeyCode.Mouse0;
 
         // Only one interactable is tracked at a time. The last trigger entered replaces the
         // previous one.
@@ -72,7 +72,7 @@ public class StartHub : MonoBehaviour
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_world"), SettingsManager.instance.GetKey("PickUp"));
 
                 // 按下读取档案
-                if (Input.GetKeyDown(KeyCode2))
+                if (Input.GetKeyDown(pickUpKey))
                 {
                     // Save texts are refreshed before the panel is shown.
                     saveLoad.loadtext();
@@ -87,7 +87,7 @@ public class StartHub : MonoBehaviour
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.load_worldsetting"), SettingsManager.instance.GetKey("PickUp"));
 
                 // 按下打开设置
-                if (Input.GetKeyDown(KeyCode2))
+                if (Input.GetKeyDown(pickUpKey))
                 {
                     exploreManagerRef.ToggleSettingsPanel();
                 }
@@ -99,7 +99,7 @@ public class StartHub : MonoBehaviour
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.enter_world"), SettingsManager.instance.GetKey("OpenDoor"));
 
                 // 按下进入
-                if (Input.GetKeyDown(KeyCode1) && fadeRoutine == null)
+                if (Input.GetKeyDown(openDoorKey) && fadeRoutine == null)
                 {
                     fadeRoutine = StartCoroutine(FadeAndLoad());
                 }
@@ -111,7 +111,7 @@ public class StartHub : MonoBehaviour
                     interactionText.text = SettingsManager.instance.FormatHint(Localization.T("ui.exit_world"), SettingsManager.instance.GetKey("OpenDoor"));
 
                 // 按下退出
-                if (Input.GetKeyDown(KeyCode1))
+                if (Input.GetKeyDown(openDoorKey))
                 {
                     quitgame();
                 }
