@@ -57,11 +57,11 @@ public class CharacterVisualController : MonoBehaviour
             s = Mathf.Clamp01(s * saturationMul);
             v = Mathf.Clamp01(v * brightnessMul);
 
-            Color out2 = Color.HSVToRGB(h, s, v);
+            Color graded = Color.HSVToRGB(h, s, v);
             // HSVToRGB returns alpha 1, so the earlier alpha is put back.
-            out2.a = c.a; // 再还原 alpha
+            graded.a = c.a; // 再还原 alpha
 
-            sr.color = out2;
+            sr.color = graded;
         }
     }
 
