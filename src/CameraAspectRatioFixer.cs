@@ -17,7 +17,7 @@ public class CameraAspectRatioFixer : MonoBehaviour
     void Update()
     {
         // 获取当前窗口的宽高比
-        float windowAspect = (float)Screen.width / (float)Screen.height;
+        float windowAspect = (float)Screen.width / Screen.height;
         // 计算当前窗口的宽高比与目标比例的比值
         float scaleHeight = windowAspect / targetAspect;
 

@@ -104,7 +104,7 @@ public class DustParticleManager : MonoBehaviour
             Transform tr = particles[i].transform;
 
             // 计算飘动
-            Vector3 driftMove = (Vector3)(driftDirection.normalized * driftSpeed * Time.deltaTime);
+            Vector3 driftMove = driftDirection.normalized * driftSpeed * Time.deltaTime;
             // PerlinNoise returns roughly 0 to 1, so subtracting 0.5 centres the wobble and leaves
             // the drift direction unbiased.
             float noiseX = (Mathf.PerlinNoise(Time.time * noiseFrequency, noiseOffsets[i].x) - 0.5f);
