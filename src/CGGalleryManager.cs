@@ -182,8 +182,7 @@ public class CGGalleryManager : MonoBehaviour
             // Tiles are reused across pages, so old listeners must be removed or one click would
             // open several previews.
             btn.onClick.RemoveAllListeners();
-            int capturedIndex = index;
-            btn.onClick.AddListener(() => OpenPreview(capturedIndex));
+            btn.onClick.AddListener(() => OpenPreview(index));
         }
 
         pageText.text = $"{currentPage + 1}/{TotalPages}";

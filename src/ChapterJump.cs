@@ -57,11 +57,9 @@ public class ChapterJump : MonoBehaviour
             string key = GetSceneKeyFromNode(t);
             if (string.IsNullOrEmpty(key)) continue;
 
-            string capturedKey = key;
-
             // This also drops any onClick handlers set in the Inspector on these buttons.
             btn.onClick.RemoveAllListeners();
-            btn.onClick.AddListener(() => ShowConfirm(capturedKey));
+            btn.onClick.AddListener(() => ShowConfirm(key));
             count++;
         }
 
