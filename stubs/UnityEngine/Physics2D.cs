@@ -256,8 +256,7 @@ namespace UnityEngine
             float dx = end.x - start.x;
             float dy = end.y - start.y;
             float length = (float)Math.Sqrt(dx * dx + dy * dy);
-            List<RaycastHit2D> hits = CastInternal(start, new Vector2(dx, dy), length, DefaultRaycastLayersInternal);
-            List<RaycastHit2D> ordered = new List<RaycastHit2D>(hits);
+            List<RaycastHit2D> ordered = CastInternal(start, new Vector2(dx, dy), length, DefaultRaycastLayersInternal);
             // Stable sort by distance.
             for (int i = 1; i < ordered.Count; i++)
             {
