@@ -347,7 +347,7 @@ namespace UnityEngine
             return tMin <= tMax;
         }
 
-        // Enabled colliders on active objects, in the core's order.
+        // Enabled colliders on active objects, in the engine's object order.
         internal static List<Collider2D> LiveCollidersInternal()
         {
             List<Collider2D> list = new List<Collider2D>();
