@@ -256,8 +256,7 @@ namespace UnityEngine
             float dx = end.x - start.x;
             float dy = end.y - start.y;
             float length = (float)Math.Sqrt(dx * dx + dy * dy);
-            List<RaycastHit2D> hits = CastInternal(start, new Vector2(dx, dy), length, DefaultRaycastLayersInternal);
-            List<RaycastHit2D> ordered = new List<RaycastHit2D>(hits);
+            List<RaycastHit2D> ordered = CastInternal(start, new Vector2(dx, dy), length, DefaultRaycastLayersInternal);
             // Stable sort by distance.
             for (int i = 1; i < ordered.Count; i++)
             {
@@ -348,7 +347,7 @@ namespace UnityEngine
             return tMin <= tMax;
         }
 
-        // Enabled colliders on active objects, in the core's order.
+        // Enabled colliders on active objects, in the engine's object order.
         internal static List<Collider2D> LiveCollidersInternal()
         {
             List<Collider2D> list = new List<Collider2D>();
@@ -391,9 +390,8 @@ namespace UnityEngine
 
         private static void MoveBody(Rigidbody2D body, float dt, List<Collider2D> colliders, Dictionary<Collider2D, Rigidbody2D> bodyOf)
         {
-            int frozen = (int)body.constraints;
-            bool freezeX = (frozen & 1) != 0;
-            bool freezeY = (frozen & 2) != 0;
+            bool freezeX = (body.constraints & RigidbodyConstraints2D.FreezePositionX) != 0;
+            bool freezeY = (body.constraints & RigidbodyConstraints2D.FreezePositionY) != 0;
             Vector2 v = body.velocity;
             float vx = v.x;
             float vy = v.y - GravityInternal * body.gravityScale * dt;
