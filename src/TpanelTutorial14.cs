@@ -47,7 +47,7 @@ public class TpanelTutorial14 : MonoBehaviour
 
             movementHintHidden = false;
             pickupHintShown = PlayerPrefs.GetInt("tut_pickup_hint_shown", 0) == 1;
-            ((TMP_Text)HuanText).text = Localization.T("ui.task.huan");
+            HuanText.text = Localization.T("ui.task.huan");
         }
 
         void Update()

@@ -46,7 +46,7 @@ public class TpanelTutorial16 : MonoBehaviour
         ShowPanel(FormatMoveHint());
         movementHintHidden = false;
         pickupHintShown = PlayerPrefs.GetInt("tut_pickup_hint_shown", 0) == 1;
-        ((TMP_Text)HuanText).text = Localization.T("ui.task.huan");
+        HuanText.text = Localization.T("ui.task.huan");
     }
 
     void Update()
