@@ -104,13 +104,13 @@ public class exploreStart : MonoBehaviour
         bool leftKey = Input.GetKey(this.leftKey);
         bool rightKey = Input.GetKey(this.rightKey);
         // GetKeyDown fires once per press, so holding up or down does not repeat the action.
-        bool iKey = Input.GetKeyDown(this.upKey);
-        bool kKey = Input.GetKeyDown(this.downKey);
+        bool upKeyDown = Input.GetKeyDown(this.upKey);
+        bool downKeyDown = Input.GetKeyDown(this.downKey);
 
         // 垂直动作（冻结水平移动）
         if (!isPlayingVerticalAnimation)
         {
-            if (iKey)
+            if (upKeyDown)
             {
                 PlayAnimation(upArrowAnimationIndex);
                 // ResetAfterVertical sets its flag before its first yield, so the horizontal block
@@ -118,7 +118,7 @@ public class exploreStart : MonoBehaviour
                 // wins.
                 StartCoroutine(ResetAfterVertical(verticalAnimDuration));
             }
-            else if (kKey)
+            else if (downKeyDown)
             {
                 PlayAnimation(downArrowAnimationIndex);
                 StartCoroutine(ResetAfterVertical(verticalAnimDuration));
