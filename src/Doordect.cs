@@ -296,8 +296,8 @@ public class Doordect : MonoBehaviour
         {
             // Records the object name, not the sprite name. This is what touchOrder and the rabbit
             // names are compared against.
-            string spriteName = currentTouchItem.name;
-            touchedItems.Add(spriteName);
+            string touchedName = currentTouchItem.name;
+            touchedItems.Add(touchedName);
             if (tPanel) tPanel.SetActive(true);
             if (tPanelText) tPanelText.text = Localization.T("ui.task.checkorder");
             CheckTouchOrder();
