@@ -57,7 +57,7 @@ public class SaveLoadManager : MonoBehaviour
     /// <summary>
     /// One mark per slot on a page; the size matches slotsPerPage.
     /// </summary>
-    GameObject[] hoverMarks = new GameObject[5];
+    GameObject[] hoverMarks = new GameObject[slotsPerPage];
     Texture2D cachedScreenshot;
     Texture2D displayedScreenshot;
     Texture defaultPreviewTexture;
@@ -418,7 +418,7 @@ public class SaveLoadManager : MonoBehaviour
 
     private void InitializeSaveSlots()
     {
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < slotsPerPage; i++)
         {
             string path = $"Image/slot{i + 1}";
             saveSlots[i] = savePanel.transform.Find(path)?.GetComponent<Button>();
@@ -438,7 +438,7 @@ public class SaveLoadManager : MonoBehaviour
 
     private void InitializeLoadSlots()
     {
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < slotsPerPage; i++)
         {
             string path = $"Image/slot{i + 1}lo";
             loadSlots[i] = savePanel.transform.Find(path)?.GetComponent<Button>();
