@@ -81,19 +81,19 @@ public class ScreenFlash : MonoBehaviour
     {
         float duration = Mathf.Max(0.01f, flashDuration);
 
-        Color nightColor = new Color(1f, 0.3f, 0.3f, 1f);
+        Color flashColor = new Color(1f, 0.3f, 0.3f, 1f);
         // The fade returns to the current filter, so a mood set before the flash survives it.
         Color restoreColor = colorGradingLayer.colorFilter.value;
         flashRestoreColor = restoreColor;
 
-        colorGradingLayer.colorFilter.value = nightColor;
+        colorGradingLayer.colorFilter.value = flashColor;
 
         float t = 0f;
         // The first frame is full red. A 0.1 s flash at 60 fps lasts about six frames.
         while (t < duration)
         {
             colorGradingLayer.colorFilter.value = Color.Lerp(
-                nightColor,
+                flashColor,
                 restoreColor,
                 Mathf.Clamp01(t / duration)
             );
