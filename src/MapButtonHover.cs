@@ -42,7 +42,7 @@ public class MapButtonHover : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             ? (popTimer > 0f ? popScale : hoverScale)
             : 1f;
 
-        // 这里加了 unscaled
+        // 这里用 unscaled 时间
         rect.localScale = Vector3.Lerp(
             rect.localScale,
             originalScale * target,

@@ -17,10 +17,10 @@ public class dialogManagerLevel : MonoBehaviour
 
     STARTGAME game = new STARTGAME();
     public List<Sprite> sprites = new List<Sprite>();
-    // 新增 - 动态角色立绘系统
+    // 动态角色立绘系统
     private Dictionary<string, Sprite> imagedic = new Dictionary<string, Sprite>();
 
-    // 新增 - 存档路径
+    // 存档路径
     private string saveFilePath;
 
     void Awake()
