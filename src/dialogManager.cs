@@ -1900,7 +1900,7 @@ private void AutoWireSlots()
     for (int i = 0; i < 5; i++)
     {
         Transform node = FindDeep(slotsRoot, SlotNodeNames[i]);
-        if ((object)node == null)
+        if (node == null)
             node = GameObject.Find(SlotNodeNames[i])?.transform;
 
         if (slots[i] == null)
