@@ -681,8 +681,8 @@ public class SettingsManager : MonoBehaviour
     public void ResetCurrentScene()
     {
         // ClearGameState runs before the reload.
-        Doordect dm = FindObjectOfType<Doordect>();
-        if (dm != null) dm.ClearGameState();
+        Doordect doordect = FindObjectOfType<Doordect>();
+        if (doordect != null) doordect.ClearGameState();
 
         Scene currentScene = SceneManager.GetActiveScene();
         SceneManager.LoadScene(currentScene.name);
