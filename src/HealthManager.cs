@@ -296,7 +296,7 @@ public class HealthManager : MonoBehaviour
     public float GetHealthPercent()
     {
         // Ratio from 0 to 1, e.g. 45 of 100 gives 0.45.
-        return (float)currentHealth / (float)maxHealth;
+        return (float)currentHealth / maxHealth;
     }
 
     public int GetMaxHealth()

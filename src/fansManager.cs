@@ -339,9 +339,7 @@ public class fansManager : MonoBehaviour, IDazeable
         offset.y += heightOffset;
 
         // 返回最终的随机位置
-        Vector3 randomPosition = center + offset;
-
-        return randomPosition;
+        return center + offset;
     }
 
 }
