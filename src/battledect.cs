@@ -280,17 +280,17 @@ public class battledect : MonoBehaviour
                 StartCooldown(index, itemName);
                 break;
             case "小铲子":
-                AttachShovelToBone(itemSlots[index].sprite);
+                AttachWeaponToBone(itemSlots[index].sprite);
                 equippedWeaponName = "小铲子";
                 StartCooldown(index, itemName);
                 break;
             case "量子光剑":
-                AttachShovelToBone(itemSlots[index].sprite);
+                AttachWeaponToBone(itemSlots[index].sprite);
                 equippedWeaponName = "量子光剑";
                 StartCooldown(index, itemName);
                 break;
             case "水果刀":
-                AttachShovelToBone(itemSlots[index].sprite);
+                AttachWeaponToBone(itemSlots[index].sprite);
                 equippedWeaponName = "水果刀";
                 StartCooldown(index, itemName);
                 break;
@@ -309,7 +309,7 @@ public class battledect : MonoBehaviour
         }
     }
 
-    private void AttachShovelToBone(Sprite itemSprite)
+    private void AttachWeaponToBone(Sprite itemSprite)
     {
         if (bone15 != null && itemSprite != null)
         {
