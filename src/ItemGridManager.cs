@@ -156,10 +156,10 @@ public class ItemGridManager : MonoBehaviour
     string GetDisplayName(string itemName)
     {
         string key = "itemname." + itemName;
-        string neu = Localization.T(key);
+        string localized = Localization.T(key);
         // T returns the key itself when no entry exists. If so, fall back to the itemIcons name,
         // then to the raw key.
-        if (!string.IsNullOrEmpty(neu) && neu != key) return neu;
+        if (!string.IsNullOrEmpty(localized) && localized != key) return localized;
         if (itemIcons.TryGetValue(itemName, out var fallback)) return fallback;
         return itemName;
     }
