@@ -197,15 +197,15 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     void HandleBackgroundMovement()
     {
-        Vector3 moveDirection = backgroundParent.position;
+        Vector3 newPosition = backgroundParent.position;
 
         if (Input.GetKey(leftKey) && doorController.canMoveLeft)
         {
-            moveDirection += Vector3.right * backgroundMoveSpeed * Time.deltaTime; 
+            newPosition += Vector3.right * backgroundMoveSpeed * Time.deltaTime; 
         }
         else if (Input.GetKey(rightKey) && doorController.canMoveRight)
         {
-            moveDirection += Vector3.left * backgroundMoveSpeed * Time.deltaTime; 
+            newPosition += Vector3.left * backgroundMoveSpeed * Time.deltaTime; 
         }
         else if (Input.GetKeyDown(KeyCode.LeftShift) && doorController.canswitch)
         {
@@ -213,12 +213,12 @@ public class BattleManager : MonoBehaviour
             // is flipped after the move, so pressing the same key again returns to the start.
             if (doorController.onback)
             {
-                moveDirection += new Vector3(0f, 7.0f, 0f);
+                newPosition += new Vector3(0f, 7.0f, 0f);
                 StartCoroutine(ShowFloorText(Localization.T(background1name), 5f));
             }
             else if (!doorController.onback)
             {
-                moveDirection += new Vector3(0f, -7.0f, 0f);
+                newPosition += new Vector3(0f, -7.0f, 0f);
                 StartCoroutine(ShowFloorText(Localization.T(background2name), 5f));
             }
             doorController.onback = !doorController.onback; // 切换状态
@@ -227,18 +227,18 @@ public class BattleManager : MonoBehaviour
         {
             if (doorController.inside)
             {
-                moveDirection += new Vector3(0f, 14.0f, 0f);
+                newPosition += new Vector3(0f, 14.0f, 0f);
                 StartCoroutine(ShowFloorText(Localization.T(background1name), 5f));
             }
             else
             {
-                moveDirection += new Vector3(0f, -14.0f, 0f);
+                newPosition += new Vector3(0f, -14.0f, 0f);
                 StartCoroutine(ShowFloorText(Localization.T(background2name), 5f));
             }
             doorController.inside = !doorController.inside; // 切换状态
         }
 
-        backgroundParent.position = moveDirection;
+        backgroundParent.position = newPosition;
     }
 
     /// <summary>
