@@ -708,9 +708,9 @@ public class BattleManager : MonoBehaviour
     private Vector3 GetRandomPositionAroundPlayer()
     {
         Vector3 center = playerTransform.position; // 获取玩家的位置
-        float angleStep = UnityEngine.Random.Range(0f, 360f);  // 设置随机角度增量
-        float baseAngle = UnityEngine.Random.Range(-45f, 45f); // 在±45度范围内随机生成角度偏移
-        float angle = angleStep + baseAngle; // 最终角度是基础角度与随机偏移角度之和
+        float baseAngle = UnityEngine.Random.Range(0f, 360f);  // 设置随机角度增量
+        float angleOffset = UnityEngine.Random.Range(-45f, 45f); // 在±45度范围内随机生成角度偏移
+        float angle = baseAngle + angleOffset; // 最终角度是基础角度与随机偏移角度之和
 
         float baseDistance = UnityEngine.Random.Range(1.2f, 4f); // 基础随机距离
         float distanceOffset = UnityEngine.Random.Range(-0.8f, 0.8f); // 随机偏移
